@@ -1,0 +1,13 @@
+using System;
+
+namespace TelroVo.Kleos.Outlook.Infrastractures
+{
+    [Flags]
+    public enum NavigationMode
+    {
+        New = 0,
+        Back = 1,
+        Forward = 2,
+        Refresh = 4
+    }
+}

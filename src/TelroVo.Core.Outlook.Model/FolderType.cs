@@ -1,0 +1,8 @@
+namespace TelroVo.Core.Outlook.Model
+{
+    public enum FolderType
+    {
+        Inbox,
+        Sent
+    }
+}

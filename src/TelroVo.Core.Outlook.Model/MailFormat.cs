@@ -1,0 +1,10 @@
+namespace TelroVo.Core.Outlook.Model
+{
+    public enum MailFormat
+    {
+        Html,
+        Msg,
+        Eml,
+        Text
+    }
+}

@@ -1,0 +1,10 @@
+namespace TelroVo.Core.Outlook.Model
+{
+    public enum MailSensitivity
+    {
+        Normal,
+        Personal,
+        Private,
+        Confidential
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelroVo.Core.Outlook.Model
+{
+    public enum RecipientGenreInfo
+    {
+        Female,
+        Male,
+        Unknown
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelroVo.Core.Outlook.Model
+{
+    public enum RecipientType
+    {
+        CC,
+        Person,
+        Office
+    }
+}

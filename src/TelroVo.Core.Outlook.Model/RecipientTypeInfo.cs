@@ -1,0 +1,11 @@
+namespace TelroVo.Core.Outlook.Model
+{
+    public enum RecipientTypeInfo
+    {
+        To,
+        CC,
+        BCC,
+        Contact,
+        Email
+    }
+}

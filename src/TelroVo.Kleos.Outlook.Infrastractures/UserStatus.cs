@@ -1,0 +1,9 @@
+namespace TelroVo.Kleos.Outlook.Infrastractures
+{
+    public enum UserStatus
+    {
+        NotLogged,
+        Idle,
+        Disconnected
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelroVo.Kleos.Outlook.ViewModel.Events
+{
+    /// <summary>
+    /// Broker key: the mail template chosen (payload TemplateInfo).
+    /// </summary>
+    public class SelectedTemplateEvent
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace TelroVo.Kleos.Outlook.ViewModel.Events
+{
+    public enum Status
+    {
+        None,
+        Information,
+        Warning,
+        Error,
+        Faulted
+    }
+}

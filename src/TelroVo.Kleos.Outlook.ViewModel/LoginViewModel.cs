@@ -1,0 +1,190 @@
+using System;
+using System.Threading.Tasks;
+using TelroVo.Core.Outlook.Model;
+using TelroVo.Kleos.Outlook.Infrastractures;
+using TelroVo.Kleos.Outlook.Infrastructures.Services;
+
+namespace TelroVo.Kleos.Outlook.ViewModel
+{
+    /// <summary>
+    /// The sign-in with user name, password and law firm. A user who asked to be remembered is
+    /// signed in again without a password while the token of the last sign-in is kept.
+    /// </summary>
+    public class LoginViewModel : PageViewModelBase, ILoginViewModel
+    {
+        public const string LastUserNameKey = "LastUserNameLogged";
+        public const string LastLawFirmKey = "LastLawFirmLogged";
+        public const string LoginTypeKey = "LoginType";
+        public const string PasswordLogin = "DaLogin";
+        public const string WebLogin = "WebLogin";
+
+        private readonly ISettingsService _settingsService;
+        private readonly IStatePersister _statePersister;
+        private readonly ILoginService _loginService;
+        private readonly ITokenDataStore _tokenDataStore;
+        private string _username;
+        private string _lawfirm;
+        private string _password;
+        private bool _isCheck;
+        private bool _isLoginError;
+        private string _errorMessage;
+
+        public LoginViewModel(IMessageBroker messageBroker, IEnviromentViewModel environment, ISettingsService settingsService, IStatePersister statePersister, ILoginService loginService, INavigationService navigationService, ILocalizationService localizationService, ITokenDataStore tokenDataStore)
+            : base(messageBroker, navigationService, localizationService, environment)
+        {
+            _settingsService = settingsService;
+            _statePersister = statePersister;
+            _loginService = loginService;
+            _tokenDataStore = tokenDataStore;
+
+            _username = statePersister?.Load<string>(LastUserNameKey);
+            _lawfirm = statePersister?.Load<string>(LastLawFirmKey);
+            _isCheck = statePersister?.Load<LoginPersisterState>(EnviromentViewModel.UserInfoKey)?.AutoLogin == true;
+
+            LoginCommand = new DelegateCommand(() => RunAsync(Login));
+        }
+
+        public string Username
+        {
+            get { return _username; }
+            set { SetProperty(ref _username, value); }
+        }
+
+        public string Lawfirm
+        {
+            get { return _lawfirm; }
+            set { SetProperty(ref _lawfirm, value); }
+        }
+
+        public string Password
+        {
+            get { return _password; }
+            set { SetProperty(ref _password, value); }
+        }
+
+        /// <summary>
+        /// Whether the user is remembered, and signed in again on the next start.
+        /// </summary>
+        public bool IsCheck
+        {
+            get { return _isCheck; }
+            set { SetProperty(ref _isCheck, value); }
+        }
+
+        public bool IsLoginError
+        {
+            get { return _isLoginError; }
+            set { SetProperty(ref _isLoginError, value); }
+        }
+
+        public string ErrorMessage
+        {
+            get { return _errorMessage; }
+            set { SetProperty(ref _errorMessage, value); }
+        }
+
+        public DelegateCommand LoginCommand { get; }
+
+        /// <summary>
+        /// Signs a remembered user in again while the token of the last sign-in is kept.
+        /// </summary>
+        public override Task OnLoaded()
+        {
+            if (IsCheck && EnvironmentVM?.GetUserInfo() == null && HasKeptToken())
+            {
+                RunAsync(AutoLogin);
+            }
+            return base.OnLoaded();
+        }
+
+        private bool HasKeptToken()
+        {
+            var countryCode = _settingsService?.GetSettings("CountryCode") as string;
+            if (_tokenDataStore == null || string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(Lawfirm) || string.IsNullOrEmpty(countryCode))
+            {
+                return false;
+            }
+            return _tokenDataStore.ContainKey(Username + "@" + Lawfirm + "." + countryCode);
+        }
+
+        private async Task Login()
+        {
+            if (_loginService == null)
+            {
+                return;
+            }
+
+            var username = (Username ?? string.Empty).Trim().ToLowerInvariant();
+            WkContext context = null;
+            Exception failure = null;
+            await RunBusy(async () =>
+            {
+                try
+                {
+                    context = await _loginService.LoginUser(username, Password, Lawfirm?.Trim(), CancellationToken);
+                }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
+                catch (Exception exception)
+                {
+                    failure = exception;
+                }
+            });
+
+            if (context == null)
+            {
+                IsLoginError = true;
+                var message = Localize("Login_Failed", "Login failed");
+                ErrorMessage = failure == null ? message : message + ": " + failure.Message;
+                return;
+            }
+
+            Complete(context, PasswordLogin, username);
+        }
+
+        private async Task AutoLogin()
+        {
+            WkContext context = null;
+            await RunBusy(async () => context = await _loginService.LoginWeb(true, CancellationToken));
+            if (context != null)
+            {
+                Complete(context, WebLogin, Username);
+            }
+        }
+
+        /// <summary>
+        /// Signs the user in for every window, remembers (or forgets) the user, and goes on to the
+        /// check of the user's permission.
+        /// </summary>
+        private void Complete(WkContext context, string loginType, string username)
+        {
+            IsLoginError = false;
+            ErrorMessage = null;
+            Password = null;
+
+            var userInfo = _statePersister?.Load<LoginPersisterState>(EnviromentViewModel.UserInfoKey) ?? new LoginPersisterState();
+            userInfo.User = context;
+            userInfo.AutoLogin = IsCheck;
+            EnvironmentVM?.SetUserInfo(userInfo);
+
+            if (_statePersister != null)
+            {
+                if (IsCheck)
+                {
+                    _statePersister.save(username, LastUserNameKey);
+                    _statePersister.save(Lawfirm, LastLawFirmKey);
+                }
+                else
+                {
+                    _statePersister.Delete(LastUserNameKey);
+                    _statePersister.Delete(LastLawFirmKey);
+                }
+            }
+
+            NavigateTo<IAuthorizationViewModel>();
+            _statePersister?.save(loginType, LoginTypeKey);
+        }
+    }
+}

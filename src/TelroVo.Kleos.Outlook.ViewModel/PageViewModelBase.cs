@@ -14,11 +14,12 @@ namespace TelroVo.Kleos.Outlook.ViewModel
     /// What every page of the task pane shares: its mail, the services it talks through, the
     /// dispatcher of its view, its broker subscriptions and the way it reports errors.
     /// </summary>
-    public abstract class PageViewModelBase : ViewModelBase, IViewModel, IUserInterfaceObserver, IPageViewModel
+    public abstract class PageViewModelBase : ViewModelBase, IViewModel, IUserInterfaceObserver, IPageViewModel, IDisposable
     {
         public const string ResourcesRoot = "Resources/Kleos.Outlook.AddIn/";
 
         private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
+        private readonly List<IDisposable> _lifetimeSubscriptions = new List<IDisposable>();
         private readonly IWindowService _windowService;
         private MailItemInfo _mailItem;
         private bool _isDetachedWindow;
@@ -104,6 +105,28 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 _subscriptions.Add(MessageBroker.Subscribe<TEvent, TPayload>(payload => RunOnUi(() => handler(payload))));
             }
+        }
+
+        /// <summary>
+        /// Hears an event of the broker for as long as the page lives, also while another page it
+        /// opened is shown (the pages that answer it publish their choice there).
+        /// </summary>
+        protected void SubscribeForLifetime<TEvent, TPayload>(IMessageBroker messageBroker, Action<TPayload> handler)
+        {
+            if (messageBroker != null)
+            {
+                _lifetimeSubscriptions.Add(messageBroker.Subscribe<TEvent, TPayload>(payload => RunOnUi(() => handler(payload))));
+            }
+        }
+
+        public virtual void Dispose()
+        {
+            UnsubscribeAll();
+            foreach (var subscription in _lifetimeSubscriptions)
+            {
+                subscription.Dispose();
+            }
+            _lifetimeSubscriptions.Clear();
         }
 
         protected void UnsubscribeAll()

@@ -8,6 +8,10 @@ namespace TelroVo.Kleos.Outlook.Infrastractures
         New = 0,
         Back = 1,
         Forward = 2,
-        Refresh = 4
+        Refresh = 4,
+        Push = 8,
+        Default = 16,
+        Overwrite = 32,
+        DoNotNavigate = 64
     }
 }

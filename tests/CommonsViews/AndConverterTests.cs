@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using WoltersKluwer.Kleos.Outlook.Commons.Views.Converters;
+using TelroVo.Kleos.Outlook.Commons.Views.Converters;
 
 namespace AddIn_Test_Project.Tests.CommonsViews
 {
@@ -10,6 +10,7 @@ namespace AddIn_Test_Project.Tests.CommonsViews
     /// exceptions it raises on null or non-bool input kept as part of the expected contract.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class AndConverterTests
     {
         /// <summary>

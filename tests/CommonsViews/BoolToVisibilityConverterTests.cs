@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using WoltersKluwer.Kleos.Outlook.Commons.Views.Converters;
+using TelroVo.Kleos.Outlook.Commons.Views.Converters;
 
 namespace AddIn_Test_Project.Tests.CommonsViews
 {
@@ -11,6 +11,7 @@ namespace AddIn_Test_Project.Tests.CommonsViews
     /// text equals "Hidden" ignoring case, otherwise Collapsed.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class BoolToVisibilityConverterTests
     {
         private readonly BoolToVisibilityConverter _converter = new BoolToVisibilityConverter();

@@ -30,6 +30,7 @@ namespace AddIn_Test_Project.Tests.CommonsViews
     ///   7. Replacing one observer with another fires OnUnloaded on the old one AND OnLoaded on the new one.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class CustomContentPresenterTests
     {
         /// <summary>

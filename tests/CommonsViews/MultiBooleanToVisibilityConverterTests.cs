@@ -12,6 +12,7 @@ namespace AddIn_Test_Project.Tests.CommonsViews
     /// or one with no bools at all.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class MultiBooleanToVisibilityConverterTests
     {
         private readonly MultiBooleanToVisibilityConverter _converter = new MultiBooleanToVisibilityConverter();

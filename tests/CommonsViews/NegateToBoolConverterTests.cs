@@ -10,6 +10,7 @@ namespace AddIn_Test_Project.Tests.CommonsViews
     /// as a WPF binding would.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class NegateToBoolConverterTests
     {
         /// <summary>

@@ -10,6 +10,7 @@ namespace AddIn_Test_Project.Tests.CommonsViews
     /// maps to Visible.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class NegateVisibilityConverterTests
     {
         /// <summary>

@@ -15,6 +15,7 @@ namespace AddIn_Test_Project.Tests.CommonsViews
     /// any parent control or service.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class ProgressRingTests
     {
         /// <summary>

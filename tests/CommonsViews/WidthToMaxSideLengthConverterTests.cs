@@ -12,6 +12,7 @@ namespace AddIn_Test_Project.Tests.CommonsViews
     /// without making the production class more visible.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class WidthToMaxSideLengthConverterTests
     {
         /// <summary>

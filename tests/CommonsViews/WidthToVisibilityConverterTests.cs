@@ -7,6 +7,7 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 namespace AddIn_Test_Project.Tests.CommonsViews
 {
     [TestClass]
+    [TestCategory("Windows")]
     public class WidthToVisibilityConverterTests
     {
         private readonly WidthToVisibilityConverter _converter = new WidthToVisibilityConverter();

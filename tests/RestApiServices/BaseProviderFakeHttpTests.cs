@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastractures.Exception;
 using TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi;
 using System.IO;

@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using WoltersKluwer.Kleos.Outlook.Infrastructures.Services.RestApi;
+using TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi;
 
 namespace AddIn_Test_Project.Tests.RestApiServices
 {

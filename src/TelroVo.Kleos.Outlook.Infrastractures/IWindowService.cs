@@ -1,0 +1,7 @@
+namespace TelroVo.Kleos.Outlook.Infrastractures
+{
+    public interface IWindowService
+    {
+        void Close();
+    }
+}

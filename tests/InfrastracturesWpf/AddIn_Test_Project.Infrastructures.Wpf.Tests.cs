@@ -103,6 +103,7 @@ namespace AddIn_Test_Project.Tests.InfrastracturesWpf
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void ResourcesMerger_PrivateResourceFiltersAndMergeDictionaryPaths_AreExecutable()
         {
             Assert.AreEqual(true, InvokePrivateStatic(typeof(ResourcesMerger), "IsRelevantResource",

@@ -23,6 +23,11 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         public const string JsonContentType = "application/json";
         public const long DefaultMaxFileSize = 30L * 1024 * 1024;
 
+        /// <summary>
+        /// The one client the add-in's calls share.
+        /// </summary>
+        public static HttpClient Client { get; } = new HttpClient();
+
         public static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
         {
             PropertyNameCaseInsensitive = true

@@ -31,6 +31,8 @@ namespace Microsoft.Office.Interop.Outlook
         Stores Stores { get; }
 
         MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
+
+        object GetItemFromID(string EntryIDItem, object EntryIDStore);
     }
 
     public interface NameSpace : _NameSpace
@@ -51,6 +53,8 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _Store
     {
         string DisplayName { get; }
+
+        MAPIFolder GetRootFolder();
 
         MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
     }

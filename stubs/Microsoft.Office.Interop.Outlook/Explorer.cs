@@ -22,6 +22,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         NavigationPane NavigationPane { get; }
 
+        MAPIFolder CurrentFolder { get; }
+
         object ActiveInlineResponse { get; }
 
         void Close();

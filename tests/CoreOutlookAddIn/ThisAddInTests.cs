@@ -115,6 +115,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void ThisAddIn_HasFullTrustPermissionSetAttribute()
         {
             var attrs = _thisAddInType.GetCustomAttributes(inherit: false);

@@ -1,0 +1,4 @@
+namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
+{
+    public delegate void GlobalExceptionWatcherCaughtEventHandler(object sender, GlobalExceptionWatcherCaughtEventArgs e);
+}

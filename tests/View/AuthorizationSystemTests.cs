@@ -26,6 +26,7 @@ namespace AddIn_Test_Project.Tests.View
 	/// <see cref="IPageViewModel"/>.
 	/// </summary>
 	[TestClass]
+	[TestCategory("Windows")]
 	public class AuthorizationSystemTests
 	{
 		/// <summary>

@@ -25,6 +25,7 @@ namespace AddIn_Test_Project.Tests.View
     /// constructor that overrides DefaultStyleKeyProperty.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class ChipFolderTests
     {
         /// <summary>

@@ -23,6 +23,7 @@ namespace AddIn_Test_Project.Tests.View
     /// must be created on a "dispatcher" thread.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class DatePickerCustomTests
     {
         // ---------------------------------------------------------------------

@@ -10,6 +10,7 @@ using TelroVo.Kleos.Outlook.View.UserControls;
 namespace AddIn_Test_Project.Tests.View
 {
     [TestClass]
+    [TestCategory("Windows")]
     public class DraggableTreeViewTests
     {
         private static void RunOnSta(Action action)

@@ -11,6 +11,7 @@ using System.Linq;
 namespace AddIn_Test_Project.Tests.View
 {
     [TestClass]
+    [TestCategory("Windows")]
     public class PasswordControlTests
     {
         // PasswordControl derives from System.Windows.Controls.Control, which must be created

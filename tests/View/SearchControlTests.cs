@@ -17,6 +17,7 @@ namespace AddIn_Test_Project.Tests.View
     /// and used on a single-threaded apartment thread.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class SearchControlTests
     {
         [TestMethod]

@@ -12,6 +12,7 @@ using TelroVo.Kleos.Outlook.View.Controls;
 namespace AddIn_Test_Project.Tests.View
 {
     [TestClass]
+    [TestCategory("Windows")]
     public class VectorImageTests
     {
         /// <summary>

@@ -10,6 +10,7 @@ using TelroVo.Kleos.Outlook.View.Converters;
 namespace AddIn_Test_Project.Tests.View
 {
     [TestClass]
+    [TestCategory("Windows")]
     public class ViewConvertersTests
     {
         [TestMethod]

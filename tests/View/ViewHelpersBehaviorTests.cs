@@ -11,6 +11,7 @@ using System.Windows.Interactivity;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using TelroVo.Core.KleosOutlookAddIn;
 using TelroVo.Core.Outlook.Model;
+using InputType = TelroVo.Core.Outlook.Model.InputType;
 using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
 using TelroVo.Kleos.Outlook.View;
 using TelroVo.Kleos.Outlook.View.Controls;
@@ -23,6 +24,7 @@ using TelroVo.Kleos.Outlook.View.UserControls;
 namespace AddIn_Test_Project.Tests.View
 {
     [TestClass]
+    [TestCategory("Windows")]
     public class ViewHelpersBehaviorTests
     {
         [TestMethod]

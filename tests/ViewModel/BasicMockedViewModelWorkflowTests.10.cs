@@ -48,7 +48,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
             /// isNewMail is the only input. Every other field is fixed, so two calls differ only in
             /// IsNewMail and in their temp file paths.
             /// </summary>
-            public static WompiMailItem MailItem(bool isNewMail)
+            public static WompiMailItem MailItem(bool newMail = false, bool withAttachment = false)
             {
                 // Each delegate stands in for one operation of the wrapped mail. Most do nothing
                 // or echo their input back. The save and attachment delegates write a real temp
@@ -91,7 +91,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                     Attachments = new List<AttachmentsInfo> { AttachmentInfo(3, "document.docx", "docx", "doc", 10) },
                     UserProperties = new List<Tuple<string, object>>(),
                     BoxType = FolderType.Inbox,
-                    IsNewMail = isNewMail,
+                    IsNewMail = newMail,
                     CaseID = 1,
                     FolderID = 10,
                     DocumentId = 9,

@@ -44,7 +44,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 Assert.IsTrue(shell.IsLogged);
                 Assert.IsFalse(shell.IsNotLogged);
                 Assert.AreEqual("tester", shell.UserName);
-                Assert.AreEqual("lawfirm.example", shell.Lawfirm);
+                Assert.AreEqual("site.example", shell.Lawfirm);
                 Assert.AreEqual("it", shell.CountryCode);
                 Assert.IsTrue(shell.SeeTutorialEnabled);
                 // The wait message ends in a space, kept as it stands to be followed by more text.

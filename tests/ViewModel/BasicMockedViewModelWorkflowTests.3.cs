@@ -9,10 +9,10 @@ namespace AddIn_Test_Project.Tests.ViewModel
     using TelroVo.Kleos.Outlook.ViewModel;
     using TelroVo.Kleos.Outlook.ViewModel.Helpers;
 
-    [TestClass]
     public partial class BasicMockedViewModelWorkflowTests
     {
         [TestMethod]
+        [TestCategory("Windows")]
         public void NewMail_UsesBasicPublicCommandsWithoutLoadingDispatcherHeavyData()
         {
             // The view model runs on a single-threaded apartment because WPF objects require one;

@@ -170,7 +170,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 };
                 // Twelve lines of 160 characters each (1920 characters plus line breaks) are
                 // expected to be cut and marked with "[...]".
-                var shortened = filed.BodyHandler(string.Join(Environment.NewLine, Enumerable.Repeat(new string('a', 160), 12)));
+                var shortened = filed.BodyHandler(string.Join(System.Environment.NewLine, Enumerable.Repeat(new string('a', 160), 12)));
                 Assert.IsTrue(shortened.Contains("[...]"));
                 // A single line of 1001 characters must keep at least 1000 characters, so
                 // shortening a one-line body never drops below that length.
@@ -201,6 +201,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void Filed_LoadsDetectedCaseChangesFolderAndSavesMailWithBasicMocks()
         {
             RunOnSta(async () =>

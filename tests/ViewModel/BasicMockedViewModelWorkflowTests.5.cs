@@ -18,6 +18,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
     public partial class BasicMockedViewModelWorkflowTests
     {
         [TestMethod]
+        [TestCategory("Windows")]
         public void Filed_DetachedSaveStoresMailAndAttachmentsWithBasicMocks()
         {
             // WPF view models need a single-threaded apartment thread with a dispatcher, so every
@@ -75,6 +76,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void Filed_MultipleMailSelectionSavesEachMessageWithBasicMocks()
         {
             RunOnSta(async () =>
@@ -107,6 +109,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void NewMail_DraftSendTemplateAndDownloadUseBasicMocks()
         {
             RunOnSta(async () =>
@@ -175,6 +178,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void NewMail_AdditionalDraftSendAndDownloadBranchesUseBasicMocks()
         {
             RunOnSta(async () =>

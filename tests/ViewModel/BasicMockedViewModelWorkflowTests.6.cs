@@ -16,10 +16,10 @@ namespace AddIn_Test_Project.Tests.ViewModel
     using TelroVo.Kleos.Outlook.ViewModel.Events;
     using TelroVo.Kleos.Outlook.ViewModel.Scenarios.NewMail.Helpers;
 
-    [TestClass]
     public partial class BasicMockedViewModelWorkflowTests
     {
         [TestMethod]
+        [TestCategory("Windows")]
         public void NewMail_SearchTemplateEventsAndFiltersUseBasicMocks()
         {
             // The view models need a WPF dispatcher, so every test runs on a single-threaded
@@ -85,7 +85,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                             {
                                 new RecipientInfo { Email = "bcc-template@example.invalid", Type = RecipientTypeInfo.BCC }
                             },
-                            Subject = "Generated" + Environment.NewLine + "Subject",
+                            Subject = "Generated" + System.Environment.NewLine + "Subject",
                             Body = "prefix<style type=\"text/css\"><p>First</p><p class=\"existing\">Second</p>"
                         }
                     }

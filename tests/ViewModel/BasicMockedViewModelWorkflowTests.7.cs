@@ -4,21 +4,20 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using WoltersKluwer.Core.Outlook.Model;
-using WoltersKluwer.Kleos.Outlook.Infrastractures;
-using WoltersKluwer.Kleos.Outlook.Infrastructures;
-using WoltersKluwer.Kleos.Outlook.Infrastructures.Services;
-using WoltersKluwer.Kleos.Outlook.Model;
-using WoltersKluwer.Kleos.Outlook.View.Shells;
-using WoltersKluwer.Kleos.Outlook.ViewModel;
-using WoltersKluwer.Kleos.Outlook.ViewModel.Events;
-using WoltersKluwer.Kleos.Outlook.ViewModel.Scenarios.Appointment;
-using WoltersKluwer.Kleos.Outlook.ViewModel.Scenarios.NewMail;
-using WoltersKluwer.Kleos.Outlook.ViewModel.Scenarios.Task;
+using TelroVo.Core.Outlook.Model;
+using TelroVo.Kleos.Outlook.Infrastractures;
+using TelroVo.Kleos.Outlook.Infrastructures;
+using TelroVo.Kleos.Outlook.Infrastructures.Services;
+using TelroVo.Kleos.Outlook.Model;
+using TelroVo.Kleos.Outlook.View.Shells;
+using TelroVo.Kleos.Outlook.ViewModel;
+using TelroVo.Kleos.Outlook.ViewModel.Events;
+using TelroVo.Kleos.Outlook.ViewModel.Scenarios.Appointment;
+using TelroVo.Kleos.Outlook.ViewModel.Scenarios.NewMail;
+using TelroVo.Kleos.Outlook.ViewModel.Scenarios.Task;
 
 namespace AddIn_Test_Project.Tests.ViewModel
 {
-    [TestClass]
     public partial class BasicMockedViewModelWorkflowTests
     {
         [TestMethod]
@@ -44,7 +43,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 var mail = Samples.MailItem();
                 // A whitespace-only line sits between the two text lines, so the body cleanup on
                 // load is exercised; the asserts only require that both text lines survive it.
-                mail.Body = "first" + Environment.NewLine + " " + Environment.NewLine + "second";
+                mail.Body = "first" + System.Environment.NewLine + " " + System.Environment.NewLine + "second";
                 var viewModel = new NewMailFiledViewModel(mocks.Broker, mocks.Localization, mocks.Navigation, mocks.Environment, window)
                 {
                     MailItem = mail
@@ -69,7 +68,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 viewModel.MailAttachments = new List<AttachmentsInfo> { Samples.AttachmentInfo(94, "manual", "txt", "doc", 10) };
                 // With 1200 padding characters the body is long enough that BodyHandler must cut
                 // it, and the cut shows up as the "[...]" marker checked below.
-                viewModel.MailBody = viewModel.BodyHandler("alpha" + Environment.NewLine + new string('x', 1200));
+                viewModel.MailBody = viewModel.BodyHandler("alpha" + System.Environment.NewLine + new string('x', 1200));
 
                 Assert.AreEqual("today", viewModel.MailDate);
                 Assert.AreEqual("sender@example.invalid", viewModel.MailSender.Email);

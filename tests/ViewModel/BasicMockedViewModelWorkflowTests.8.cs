@@ -21,6 +21,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
     public partial class BasicMockedViewModelWorkflowTests
     {
         [TestMethod]
+        [TestCategory("Windows")]
         public void FiledRefreshSearchFoldersAndAttachmentImportUseBasicMocks()
         {
             RunOnSta(async () =>
@@ -101,6 +102,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void SimpleViewsAndUserControls_ConstructWithBasicMocks()
         {
             RunOnSta(async () =>

@@ -6,10 +6,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using SolritiaDalnovik.Core.Outlook.Model;
-using SolritiaDalnovik.Kleos.Outlook.Infrastractures;
-using SolritiaDalnovik.Kleos.Outlook.Infrastractures.ViewModels;
-using SolritiaDalnovik.Kleos.Outlook.Infrastructures.Services;
+using TelroVo.Core.Outlook.Model;
+using TelroVo.Kleos.Outlook.Infrastractures;
+using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
+using TelroVo.Kleos.Outlook.Infrastructures.Services;
 
 namespace AddIn_Test_Project.Tests.ViewModel
 {
@@ -138,7 +138,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
             }
         }
 
-        private sealed class MockLoginService : SolritiaDalnovik.Kleos.Outlook.Infrastructures.Services.ILoginService
+        private sealed class MockLoginService : TelroVo.Kleos.Outlook.Infrastructures.Services.ILoginService
         {
             /// <summary>
             /// Login and web login both return this same context, which a test can replace before
@@ -272,7 +272,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
             }
         }
 
-        private sealed class MockRecipientsService : SolritiaDalnovik.Kleos.Outlook.Infrastructures.Services.IRecipientsService
+        private sealed class MockRecipientsService : TelroVo.Kleos.Outlook.Infrastructures.Services.IRecipientsService
         {
             public Task<IEnumerable<RecipientInfo>> GetRecipients(int caseID, CancellationToken cancellationToken)
             {
@@ -326,7 +326,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
             }
         }
 
-        private sealed class MockMailPatternService : SolritiaDalnovik.Kleos.Outlook.Infrastructures.Services.IMailPatternService
+        private sealed class MockMailPatternService : TelroVo.Kleos.Outlook.Infrastructures.Services.IMailPatternService
         {
             public int InitialCompileCount { get; private set; }
             public int AnswerCompileCount { get; private set; }

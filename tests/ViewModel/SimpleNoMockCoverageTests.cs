@@ -600,6 +600,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void SimplePageConstructors_LoadXamlWithoutExternalObjects()
         {
             // Building XAML pages needs an STA thread, and the MSTest worker thread is not

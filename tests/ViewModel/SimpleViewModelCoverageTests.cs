@@ -4,11 +4,11 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using WoltersKluwer.Core.KleosOutlookAddIn;
-using WoltersKluwer.Core.Outlook.Model;
-using WoltersKluwer.Kleos.Outlook.Infrastractures.ViewModels;
-using WoltersKluwer.Kleos.Outlook.Localizations;
-using WoltersKluwer.Kleos.Outlook.ViewModel;
+using TelroVo.Core.KleosOutlookAddIn;
+using TelroVo.Core.Outlook.Model;
+using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
+using TelroVo.Kleos.Outlook.Localizations;
+using TelroVo.Kleos.Outlook.ViewModel;
 
 namespace AddIn_Test_Project.Tests.ViewModel
 {

@@ -393,6 +393,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void LargeScenarioViewModels_ConstructAndRoundTripSafePublicState()
         {
             var broker = new MessageBroker();

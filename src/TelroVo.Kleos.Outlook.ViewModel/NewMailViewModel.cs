@@ -27,7 +27,6 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         public const string DescriptionProperty = "Description";
         public const string RecipientMailProperty = "RecipientMail";
         public const int MaxRecipients = 50;
-        private static readonly TimeSpan SearchDelay = TimeSpan.FromMilliseconds(500);
 
         private readonly ICasesService _casesService;
         private readonly IRecipientsService _recipientsService;
@@ -373,7 +372,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 if (SetProperty(ref _searchKeyRecipients, value))
                 {
-                    Restart(ref _recipientsTimer, LoadRecipients);
+                    Debounce(ref _recipientsTimer, LoadRecipients);
                 }
             }
         }
@@ -388,7 +387,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 if (SetProperty(ref _searchKeyAttachments, value))
                 {
-                    Restart(ref _attachmentsTimer, LoadAttachments);
+                    Debounce(ref _attachmentsTimer, LoadAttachments);
                 }
             }
         }
@@ -715,25 +714,6 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         {
             var kinds = (FilterAttachmentTypes ?? Enumerable.Empty<FilterItem>()).Where(x => x.Selected).Select(x => x.Key).ToList();
             Attachments = _allAttachments.Where(x => kinds.Contains(x.Attachments.Tipology)).ToArray();
-        }
-
-        private void Restart(ref DispatcherTimer timer, Func<Task> search)
-        {
-            if (timer == null)
-            {
-                var created = new DispatcherTimer(DispatcherPriority.Background, Dispatcher as Dispatcher ?? System.Windows.Threading.Dispatcher.CurrentDispatcher)
-                {
-                    Interval = SearchDelay
-                };
-                created.Tick += (sender, args) =>
-                {
-                    created.Stop();
-                    RunAsync(search);
-                };
-                timer = created;
-            }
-            timer.Stop();
-            timer.Start();
         }
 
         /// <summary>

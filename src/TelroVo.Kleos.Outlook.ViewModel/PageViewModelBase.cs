@@ -17,6 +17,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
     public abstract class PageViewModelBase : ViewModelBase, IViewModel, IUserInterfaceObserver, IPageViewModel, IDisposable
     {
         public const string ResourcesRoot = "Resources/Kleos.Outlook.AddIn/";
+        private static readonly TimeSpan DebounceDelay = TimeSpan.FromMilliseconds(500);
 
         private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
         private readonly List<IDisposable> _lifetimeSubscriptions = new List<IDisposable>();
@@ -153,6 +154,29 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 dispatcher.BeginInvoke(action);
             }
+        }
+
+        /// <summary>
+        /// Runs the work a moment after the last of a series of calls (a search as the user types),
+        /// on the page's dispatcher.
+        /// </summary>
+        protected void Debounce(ref DispatcherTimer timer, Func<Task> work)
+        {
+            if (timer == null)
+            {
+                var created = new DispatcherTimer(DispatcherPriority.Background, Dispatcher as Dispatcher ?? System.Windows.Threading.Dispatcher.CurrentDispatcher)
+                {
+                    Interval = DebounceDelay
+                };
+                created.Tick += (sender, args) =>
+                {
+                    created.Stop();
+                    RunAsync(work);
+                };
+                timer = created;
+            }
+            timer.Stop();
+            timer.Start();
         }
 
         /// <summary>

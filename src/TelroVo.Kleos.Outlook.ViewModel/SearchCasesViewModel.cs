@@ -20,7 +20,6 @@ namespace TelroVo.Kleos.Outlook.ViewModel
     public class SearchCasesViewModel : PageViewModelBase, ISearchCasesViewModel
     {
         public const int MaxCases = 50;
-        private static readonly TimeSpan SearchDelay = TimeSpan.FromMilliseconds(500);
 
         private readonly ICasesService _casesService;
         private readonly INotifyPropertyChanged _userNotifier;
@@ -112,7 +111,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 if (SetProperty(ref _searchKey, value))
                 {
-                    StartSearchTimer();
+                    Debounce(ref _searchTimer, Search);
                 }
             }
         }
@@ -247,24 +246,6 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         private static string[] Split(object value)
         {
             return (value as string ?? string.Empty).Split(new[] { Constants.SEPARATOR }, StringSplitOptions.RemoveEmptyEntries);
-        }
-
-        private void StartSearchTimer()
-        {
-            if (_searchTimer == null)
-            {
-                _searchTimer = new DispatcherTimer(DispatcherPriority.Background, Dispatcher as Dispatcher ?? System.Windows.Threading.Dispatcher.CurrentDispatcher)
-                {
-                    Interval = SearchDelay
-                };
-                _searchTimer.Tick += (sender, args) =>
-                {
-                    _searchTimer.Stop();
-                    RunAsync(Search);
-                };
-            }
-            _searchTimer.Stop();
-            _searchTimer.Start();
         }
 
         /// <summary>

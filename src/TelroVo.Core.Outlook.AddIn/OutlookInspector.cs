@@ -7,11 +7,11 @@ using TelroVo.Core.KleosOutlookAddIn.AddinHelpers;
 namespace TelroVo.Core.KleosOutlookAddIn
 {
     /// <summary>
-    /// One Outlook item window with its task pane. It keeps the window's item while the window is open; coming
-    /// back to the window asks the ribbon to read the Kleos button's state again, and the window's closing is
-    /// passed on through Close.
+    /// One Outlook item window with its task pane. It keeps the window's item until it is disposed; coming back
+    /// to the window asks the ribbon to read the Kleos button's state again, and the window's closing is passed
+    /// on through Close.
     /// </summary>
-    internal class OutlookInspector
+    internal class OutlookInspector : IDisposable
     {
         private Inspector _window;
         private MailItem _mail;
@@ -63,17 +63,26 @@ namespace TelroVo.Core.KleosOutlookAddIn
             RaiseInvalidateControl(KleosOutlookRibbon.KleosButtonId);
         }
 
-        private void OutlookInspectorWindow_Close()
+        public void Dispose()
         {
-            ((InspectorEvents_10_Event)_window).Close -= OutlookInspectorWindow_Close;
-            ((InspectorEvents_10_Event)_window).Activate -= OutlookInspectorWindow_Activate;
-            Close?.Invoke(this, EventArgs.Empty);
+            if (_window != null)
+            {
+                ((InspectorEvents_10_Event)_window).Close -= OutlookInspectorWindow_Close;
+                ((InspectorEvents_10_Event)_window).Activate -= OutlookInspectorWindow_Activate;
+                _window = null;
+            }
 
             // The item references would keep the closed window's item alive in Outlook.
             _mail = null;
             _appointment = null;
             _contact = null;
             _task = null;
+            _cancToken?.Dispose();
+        }
+
+        private void OutlookInspectorWindow_Close()
+        {
+            Close?.Invoke(this, EventArgs.Empty);
         }
 
         private void RaiseInvalidateControl(string controlID)

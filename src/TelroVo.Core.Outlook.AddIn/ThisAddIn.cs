@@ -317,6 +317,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             _shells.Remove(window.InspectorGuid);
             ReleaseTaskPane(window.TaskPane);
             window.InvalidToken();
+            window.Dispose();
         }
 
         private void WrappedInspectorWindow_InvalidateControl(object sender, InvalidateEventArgs e)
@@ -368,7 +369,8 @@ namespace TelroVo.Core.KleosOutlookAddIn
         {
             if (_timer == null)
             {
-                _timer = new DispatcherTimer(SelectionSettleTime, DispatcherPriority.Background, EventCallback, _dispatcher ?? Dispatcher.CurrentDispatcher);
+                _timer = new DispatcherTimer(DispatcherPriority.Background, _dispatcher ?? Dispatcher.CurrentDispatcher) { Interval = SelectionSettleTime };
+                _timer.Tick += EventCallback;
             }
 
             _timer.Stop();

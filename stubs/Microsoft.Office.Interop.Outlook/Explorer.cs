@@ -14,8 +14,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface _Explorer
     {
-        string Caption { get; }
-
         Selection Selection { get; }
 
         AttachmentSelection AttachmentSelection { get; }
@@ -25,8 +23,6 @@ namespace Microsoft.Office.Interop.Outlook
         MAPIFolder CurrentFolder { get; }
 
         object ActiveInlineResponse { get; }
-
-        void Close();
     }
 
     public interface ExplorerEvents_10_Event

@@ -10,13 +10,9 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface _Inspector
     {
-        string Caption { get; }
-
         object CurrentItem { get; }
 
         AttachmentSelection AttachmentSelection { get; }
-
-        void Close(OlInspectorClose SaveMode);
     }
 
     public interface InspectorEvents_10_Event

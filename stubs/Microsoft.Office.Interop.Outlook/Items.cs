@@ -6,8 +6,6 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public interface _MailItem
     {
-        OlObjectClass Class { get; }
-
         string EntryID { get; }
 
         string Subject { get; set; }
@@ -15,10 +13,6 @@ namespace Microsoft.Office.Interop.Outlook
         string Body { get; set; }
 
         string HTMLBody { get; set; }
-
-        string To { get; set; }
-
-        string CC { get; set; }
 
         string SenderName { get; }
 
@@ -31,10 +25,6 @@ namespace Microsoft.Office.Interop.Outlook
         DateTime LastModificationTime { get; }
 
         Recipients Recipients { get; }
-
-        Attachments Attachments { get; }
-
-        object Parent { get; }
 
         void Display(object Modal);
 

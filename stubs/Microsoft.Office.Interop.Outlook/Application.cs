@@ -1,5 +1,6 @@
 // Stands in for Outlook's Application and NameSpace objects of the Outlook primary interop assembly
-// (Microsoft.Office.Interop.Outlook): the members the add-in calls and the ItemSend event it handles.
+// (Microsoft.Office.Interop.Outlook): the members the add-in calls and the ItemSend event it handles, with
+// the stores and folders it reaches through them.
 namespace Microsoft.Office.Interop.Outlook
 {
     public delegate void ApplicationEvents_11_ItemSendEventHandler(object Item, ref bool Cancel);
@@ -30,8 +31,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         Stores Stores { get; }
 
-        MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
-
         object GetItemFromID(string EntryIDItem, object EntryIDStore);
     }
 
@@ -39,21 +38,12 @@ namespace Microsoft.Office.Interop.Outlook
     {
     }
 
-    public interface _Stores : System.Collections.IEnumerable
-    {
-        int Count { get; }
-
-        Store this[object Index] { get; }
-    }
-
-    public interface Stores : _Stores
+    public interface Stores : System.Collections.IEnumerable
     {
     }
 
     public interface _Store
     {
-        string DisplayName { get; }
-
         MAPIFolder GetRootFolder();
 
         MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
@@ -74,12 +64,7 @@ namespace Microsoft.Office.Interop.Outlook
         Folders Folders { get; }
     }
 
-    public interface _Folders : System.Collections.IEnumerable
-    {
-        int Count { get; }
-    }
-
-    public interface Folders : _Folders
+    public interface Folders : System.Collections.IEnumerable
     {
     }
 

@@ -4,10 +4,8 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlDefaultFolders
     {
-        olFolderOutbox = 4,
         olFolderSentMail = 5,
-        olFolderInbox = 6,
-        olFolderDrafts = 16
+        olFolderInbox = 6
     }
 
     public enum OlDownloadState
@@ -37,7 +35,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlMailRecipientType
     {
-        olOriginator = 0,
         olTo = 1,
         olCC = 2,
         olBCC = 3

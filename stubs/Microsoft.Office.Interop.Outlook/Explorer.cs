@@ -47,17 +47,12 @@ namespace Microsoft.Office.Interop.Outlook
         object this[object Index] { get; }
     }
 
-    public interface _NavigationPane
-    {
-        NavigationModule CurrentModule { get; }
-    }
-
     public interface NavigationPaneEvents_12_Event
     {
         event NavigationPaneEvents_12_ModuleSwitchEventHandler ModuleSwitch;
     }
 
-    public interface NavigationPane : _NavigationPane, NavigationPaneEvents_12_Event
+    public interface NavigationPane : NavigationPaneEvents_12_Event
     {
     }
 

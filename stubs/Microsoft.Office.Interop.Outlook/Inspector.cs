@@ -26,17 +26,12 @@ namespace Microsoft.Office.Interop.Outlook
     {
     }
 
-    public interface _Inspectors : System.Collections.IEnumerable
-    {
-        int Count { get; }
-    }
-
     public interface InspectorsEvents_Event
     {
         event InspectorsEvents_NewInspectorEventHandler NewInspector;
     }
 
-    public interface Inspectors : _Inspectors, InspectorsEvents_Event
+    public interface Inspectors : System.Collections.IEnumerable, InspectorsEvents_Event
     {
     }
 }

@@ -62,16 +62,12 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Recipients : System.Collections.IEnumerable
     {
-        int Count { get; }
-
         Recipient Add(string Name);
     }
 
     public interface Attachment
     {
         string DisplayName { get; }
-
-        string FileName { get; }
     }
 
     public interface Attachments

@@ -1,7 +1,6 @@
 // Stands in for the VSTO runtime's Microsoft.Office.Tools.CustomTaskPane and CustomTaskPaneCollection: a task
 // pane holding a WinForms control beside one Outlook window, shown or hidden through Visible.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -9,24 +8,18 @@ namespace Microsoft.Office.Tools
 {
     public sealed class CustomTaskPane : IDisposable
     {
+        private UserControl _control;
         private bool _visible;
 
         internal CustomTaskPane(UserControl control, string title, object window)
         {
-            Control = control;
-            Title = title;
+            _control = control;
             Window = window;
         }
 
         public event EventHandler VisibleChanged;
 
-        public UserControl Control { get; private set; }
-
-        public string Title { get; }
-
         public object Window { get; }
-
-        public int Width { get; set; }
 
         public bool Visible
         {
@@ -46,12 +39,12 @@ namespace Microsoft.Office.Tools
 
         public void Dispose()
         {
-            Control?.Dispose();
-            Control = null;
+            _control?.Dispose();
+            _control = null;
         }
     }
 
-    public sealed class CustomTaskPaneCollection : IEnumerable<CustomTaskPane>, IDisposable
+    public sealed class CustomTaskPaneCollection : IDisposable
     {
         private readonly List<CustomTaskPane> _panes = new List<CustomTaskPane>();
 
@@ -72,16 +65,6 @@ namespace Microsoft.Office.Tools
         {
             customTaskPane?.Dispose();
             return _panes.Remove(customTaskPane);
-        }
-
-        public IEnumerator<CustomTaskPane> GetEnumerator()
-        {
-            return _panes.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
 
         public void Dispose()

@@ -15,10 +15,6 @@ namespace Microsoft.Office.Core
 
     public interface IRibbonControl
     {
-        string Id { get; }
-
         object Context { get; }
-
-        string Tag { get; }
     }
 }

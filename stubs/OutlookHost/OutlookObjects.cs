@@ -84,11 +84,6 @@ namespace OutlookHost
 
         public int Handlers => _store.SentItems.HostItems.Handlers;
 
-        public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType)
-        {
-            return _store.GetDefaultFolder(FolderType);
-        }
-
         public object GetItemFromID(string EntryIDItem, object EntryIDStore)
         {
             return Inbox.HostItems.Concat(SentItems.HostItems).FirstOrDefault(m => m.EntryID == EntryIDItem);
@@ -103,10 +98,6 @@ namespace OutlookHost
         {
             _stores = stores;
         }
-
-        public int Count => _stores.Length;
-
-        public Store this[object Index] => _stores[(int)Index - 1];
 
         public IEnumerator GetEnumerator()
         {
@@ -127,8 +118,6 @@ namespace OutlookHost
         public HostFolder Inbox { get; }
 
         public HostFolder SentItems { get; }
-
-        public string DisplayName => "Mailbox";
 
         public MAPIFolder GetRootFolder()
         {
@@ -168,8 +157,6 @@ namespace OutlookHost
         public Items Items => HostItems;
 
         public Folders Folders => this;
-
-        public int Count => _folders.Count;
 
         public HostFolder AddFolder(string name)
         {
@@ -307,8 +294,6 @@ namespace OutlookHost
             add { _newInspector += value; }
             remove { _newInspector -= value; }
         }
-
-        public int Count => _inspectors.Count;
 
         public int Handlers => (_newInspector?.GetInvocationList().Length ?? 0) + _inspectors.Sum(i => i.Handlers);
 
@@ -450,8 +435,6 @@ namespace OutlookHost
     internal sealed class HostRecipients : Recipients
     {
         private readonly List<Recipient> _recipients = new List<Recipient>();
-
-        public int Count => _recipients.Count;
 
         public Recipient Add(string Name)
         {

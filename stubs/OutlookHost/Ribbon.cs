@@ -30,17 +30,12 @@ namespace OutlookHost
 
     internal sealed class HostRibbonControl : IRibbonControl
     {
-        public HostRibbonControl(string id, object context)
+        public HostRibbonControl(object context)
         {
-            Id = id;
             Context = context;
         }
 
-        public string Id { get; }
-
         public object Context { get; }
-
-        public string Tag => string.Empty;
     }
 
     /// <summary>
@@ -87,7 +82,7 @@ namespace OutlookHost
                 return attribute == "getVisible" ? (object)true : null;
             }
 
-            return Call(callback, new object[] { new HostRibbonControl(controlId, context) }.Concat(extra).ToArray());
+            return Call(callback, new object[] { new HostRibbonControl(context) }.Concat(extra).ToArray());
         }
 
         private object Call(string name, params object[] args)

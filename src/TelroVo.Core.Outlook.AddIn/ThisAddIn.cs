@@ -299,6 +299,8 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private void WrappedWindow_Close(object sender, EventArgs e)
         {
             var window = (OutlookExplorer)sender;
+            window.Close -= WrappedWindow_Close;
+            window.InvalidateControl -= WrappedWindow_InvalidateControl;
             _activeWindows.Remove(window);
             _shells.Remove(window.ExplorerGuid);
             ReleaseTaskPane(window.TaskPane);
@@ -313,10 +315,13 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private void WrappedInspectorWindow_Close(object sender, EventArgs e)
         {
             var window = (OutlookInspector)sender;
+            window.Close -= WrappedInspectorWindow_Close;
+            window.InvalidateControl -= WrappedInspectorWindow_InvalidateControl;
             _activeinspectors.Remove(window);
             _shells.Remove(window.InspectorGuid);
             ReleaseTaskPane(window.TaskPane);
             window.InvalidToken();
+            window.Dispose();
         }
 
         private void WrappedInspectorWindow_InvalidateControl(object sender, InvalidateEventArgs e)
@@ -368,7 +373,8 @@ namespace TelroVo.Core.KleosOutlookAddIn
         {
             if (_timer == null)
             {
-                _timer = new DispatcherTimer(SelectionSettleTime, DispatcherPriority.Background, EventCallback, _dispatcher ?? Dispatcher.CurrentDispatcher);
+                _timer = new DispatcherTimer(DispatcherPriority.Background, _dispatcher ?? Dispatcher.CurrentDispatcher) { Interval = SelectionSettleTime };
+                _timer.Tick += EventCallback;
             }
 
             _timer.Stop();

@@ -14,8 +14,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface _Explorer
     {
-        string Caption { get; }
-
         Selection Selection { get; }
 
         AttachmentSelection AttachmentSelection { get; }
@@ -25,8 +23,6 @@ namespace Microsoft.Office.Interop.Outlook
         MAPIFolder CurrentFolder { get; }
 
         object ActiveInlineResponse { get; }
-
-        void Close();
     }
 
     public interface ExplorerEvents_10_Event
@@ -51,17 +47,12 @@ namespace Microsoft.Office.Interop.Outlook
         object this[object Index] { get; }
     }
 
-    public interface _NavigationPane
-    {
-        NavigationModule CurrentModule { get; }
-    }
-
     public interface NavigationPaneEvents_12_Event
     {
         event NavigationPaneEvents_12_ModuleSwitchEventHandler ModuleSwitch;
     }
 
-    public interface NavigationPane : _NavigationPane, NavigationPaneEvents_12_Event
+    public interface NavigationPane : NavigationPaneEvents_12_Event
     {
     }
 

@@ -148,6 +148,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             StartLog();
             GlobalExceptionWatcher.GlobalExceptionCaught += GlobalExceptionWatcher_GlobalExceptionCaught;
             GlobalExceptionWatcher.Watch();
+            CreateServices();
 
             ((ApplicationEvents_11_Event)Application).ItemSend += Application_ItemSend;
 
@@ -235,6 +236,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 WrappedInspectorWindow_Close(inspector, EventArgs.Empty);
             }
 
+            DisposeServices();
             GlobalExceptionWatcher.UnWatch();
             GlobalExceptionWatcher.GlobalExceptionCaught -= GlobalExceptionWatcher_GlobalExceptionCaught;
         }
@@ -244,7 +246,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             var window = new OutlookExplorer(explorer);
             window.Close += WrappedWindow_Close;
             window.InvalidateControl += WrappedWindow_InvalidateControl;
-            window.TaskPane = CreateTaskPane(explorer);
+            window.TaskPane = CreateTaskPane(explorer, CreateShell(window.ExplorerGuid, null));
             _activeWindows.Add(window);
         }
 
@@ -258,17 +260,17 @@ namespace TelroVo.Core.KleosOutlookAddIn
             var window = new OutlookInspector(Inspector);
             window.Close += WrappedInspectorWindow_Close;
             window.InvalidateControl += WrappedInspectorWindow_InvalidateControl;
-            window.TaskPane = CreateTaskPane(Inspector);
             _activeinspectors.Add(window);
             Log("Mail window opened: " + window.CurrentMail.Subject);
+            _ = ShowInspectorShell(window);
         }
 
         /// <summary>
-        /// The pane is created hidden; its content, the Kleos shell, is set where the shells are made.
+        /// The pane is created hidden, showing the window's Kleos shell.
         /// </summary>
-        private CustomTaskPane CreateTaskPane(object window)
+        private CustomTaskPane CreateTaskPane(object window, IShellViewModel shell)
         {
-            var taskPane = CustomTaskPanes.Add(new UserControl(), TaskPaneTitle, window);
+            var taskPane = CustomTaskPanes.Add(CreatePaneContent(shell), TaskPaneTitle, window);
             taskPane.VisibleChanged += TaskPane_VisibleChanged;
             return taskPane;
         }
@@ -302,7 +304,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             window.Close -= WrappedWindow_Close;
             window.InvalidateControl -= WrappedWindow_InvalidateControl;
             _activeWindows.Remove(window);
-            _shells.Remove(window.ExplorerGuid);
+            ReleaseShell(window.ExplorerGuid);
             ReleaseTaskPane(window.TaskPane);
             window.Dispose();
         }
@@ -318,7 +320,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             window.Close -= WrappedInspectorWindow_Close;
             window.InvalidateControl -= WrappedInspectorWindow_InvalidateControl;
             _activeinspectors.Remove(window);
-            _shells.Remove(window.InspectorGuid);
+            ReleaseShell(window.InspectorGuid);
             ReleaseTaskPane(window.TaskPane);
             window.InvalidToken();
             window.Dispose();
@@ -487,7 +489,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private async Task<MailItemInfo> ToMailItemInfo(MailItem mail)
         {
             var body = mail.Body;
-            var info = new MailItemInfo
+            var info = new MailItemInfo(WrapMail(mail))
             {
                 Subject = mail.Subject,
                 Body = body,
@@ -499,6 +501,8 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 IsDraft = !mail.Sent,
                 MailDate = mail.Sent ? mail.ReceivedTime : mail.LastModificationTime,
                 CaseID = GetCaseId(body),
+                Priority = new MailHelper(mail).GetPriority(),
+                MailCategory = mail.Categories,
                 From = mail.Sent
                     ? new RecipientInfo { Name = mail.SenderName, Email = mail.SenderEmailAddress }
                     : await GetCurrentUserInfo(false)

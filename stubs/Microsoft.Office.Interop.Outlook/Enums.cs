@@ -75,6 +75,11 @@ namespace Microsoft.Office.Interop.Outlook
         olMSGUnicode = 9
     }
 
+    public enum OlUserPropertyType
+    {
+        olText = 1
+    }
+
     public enum OlSensitivity
     {
         olNormal = 0,

@@ -13,6 +13,8 @@ namespace Microsoft.Office.Interop.Outlook
         object CurrentItem { get; }
 
         AttachmentSelection AttachmentSelection { get; }
+
+        void Close(OlInspectorClose SaveMode);
     }
 
     public interface InspectorEvents_10_Event

@@ -1,5 +1,5 @@
-// Stands in for the Outlook item types (MailItem, AppointmentItem, ContactItem), recipients, attachments and
-// the item parts the add-in names, from the Outlook primary interop assembly (Microsoft.Office.Interop.Outlook).
+// Stands in for the Outlook item types (MailItem, AppointmentItem, ContactItem), recipients, attachments, user
+// properties and the item parts the add-in names, from the Outlook primary interop assembly (Microsoft.Office.Interop.Outlook).
 using System;
 
 namespace Microsoft.Office.Interop.Outlook
@@ -26,7 +26,21 @@ namespace Microsoft.Office.Interop.Outlook
 
         Recipients Recipients { get; }
 
+        OlImportance Importance { get; set; }
+
+        string Categories { get; set; }
+
+        string SentOnBehalfOfName { get; set; }
+
+        Attachments Attachments { get; }
+
+        UserProperties UserProperties { get; }
+
         void Display(object Modal);
+
+        void Save();
+
+        void SaveAs(string Path, object Type);
 
         void Send();
     }
@@ -68,10 +82,17 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Attachment
     {
         string DisplayName { get; }
+
+        string FileName { get; }
+
+        void SaveAsFile(string Path);
     }
 
-    public interface Attachments
+    public interface Attachments : System.Collections.IEnumerable
     {
+        int Count { get; }
+
+        Attachment Add(object Source, object Type, object Position, object DisplayName);
     }
 
     public interface AttachmentSelection : System.Collections.IEnumerable
@@ -99,7 +120,21 @@ namespace Microsoft.Office.Interop.Outlook
     {
     }
 
-    public interface UserProperties
+    public interface UserProperty
     {
+        string Name { get; }
+
+        object Value { get; set; }
+    }
+
+    public interface UserProperties : System.Collections.IEnumerable
+    {
+        int Count { get; }
+
+        UserProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields, object DisplayFormat);
+
+        UserProperty Find(string Name, object Custom);
+
+        void Remove(int Index);
     }
 }

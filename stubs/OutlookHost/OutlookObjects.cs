@@ -1,9 +1,10 @@
 // Stands in for Outlook's own objects behind the interop interfaces: an in-memory Application with its
 // NameSpace, one store (Inbox, Sent Items), the main window (Explorer) and its Selection, item windows
-// (Inspectors) and mails, raising the events Outlook raises.
+// (Inspectors) and mails with their attachments and user properties, raising the events Outlook raises.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Microsoft.Office.Interop.Outlook;
 
@@ -368,6 +369,7 @@ namespace OutlookHost
             EntryID = sent ? NewEntryId() : null;
             ReceivedTime = DateTime.Now;
             LastModificationTime = DateTime.Now;
+            Importance = OlImportance.olImportanceNormal;
         }
 
         public string EntryID { get; private set; }
@@ -390,13 +392,53 @@ namespace OutlookHost
 
         public DateTime ReceivedTime { get; }
 
-        public DateTime LastModificationTime { get; }
+        public DateTime LastModificationTime { get; private set; }
 
         public Recipients Recipients => _recipients;
+
+        public OlImportance Importance { get; set; }
+
+        public string Categories { get; set; }
+
+        public string SentOnBehalfOfName { get; set; }
+
+        public Attachments Attachments { get; } = new HostAttachments();
+
+        public UserProperties UserProperties { get; } = new HostUserProperties();
 
         public void Display(object Modal)
         {
             _application.HostInspectors.Open(new HostInspector(_application.HostInspectors, this));
+        }
+
+        /// <summary>
+        /// Keeps the mail in its store: a new mail gets its entry id.
+        /// </summary>
+        public void Save()
+        {
+            EntryID = EntryID ?? NewEntryId();
+            LastModificationTime = DateTime.Now;
+        }
+
+        /// <summary>
+        /// Writes the mail to a file: the body for text, the HTML body for HTML, and for the other types (which
+        /// this stand-in does not encode) the headers and the body as text.
+        /// </summary>
+        public void SaveAs(string Path, object Type)
+        {
+            switch (Type is OlSaveAsType type ? type : OlSaveAsType.olMSG)
+            {
+                case OlSaveAsType.olTXT:
+                    File.WriteAllText(Path, Body);
+                    break;
+                case OlSaveAsType.olHTML:
+                    File.WriteAllText(Path, HTMLBody);
+                    break;
+                default:
+                    File.WriteAllText(Path, "From: " + SenderName + " <" + SenderEmailAddress + ">" + System.Environment.NewLine
+                        + "Subject: " + Subject + System.Environment.NewLine + System.Environment.NewLine + Body);
+                    break;
+            }
         }
 
         public void Send()
@@ -454,6 +496,96 @@ namespace OutlookHost
         public IEnumerator GetEnumerator()
         {
             return _recipients.GetEnumerator();
+        }
+    }
+}
+
+namespace OutlookHost
+{
+    internal sealed class HostAttachment : Attachment
+    {
+        private readonly string _source;
+
+        public HostAttachment(string source, string displayName)
+        {
+            _source = source;
+            FileName = System.IO.Path.GetFileName(source);
+            DisplayName = displayName ?? FileName;
+        }
+
+        public string DisplayName { get; }
+
+        public string FileName { get; }
+
+        public void SaveAsFile(string Path)
+        {
+            File.Copy(_source, Path, true);
+        }
+    }
+
+    /// <summary>
+    /// A mail's attachments: each added file is kept where it is and copied out on SaveAsFile.
+    /// </summary>
+    internal sealed class HostAttachments : Attachments
+    {
+        private readonly List<Attachment> _attachments = new List<Attachment>();
+
+        public int Count => _attachments.Count;
+
+        public Attachment Add(object Source, object Type, object Position, object DisplayName)
+        {
+            var attachment = new HostAttachment((string)Source, DisplayName as string);
+            _attachments.Add(attachment);
+            return attachment;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _attachments.GetEnumerator();
+        }
+    }
+
+    internal sealed class HostUserProperty : UserProperty
+    {
+        public HostUserProperty(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public object Value { get; set; }
+    }
+
+    /// <summary>
+    /// A mail's user properties, by name; Remove takes a 1-based index, as Outlook's collections do.
+    /// </summary>
+    internal sealed class HostUserProperties : UserProperties
+    {
+        private readonly List<UserProperty> _properties = new List<UserProperty>();
+
+        public int Count => _properties.Count;
+
+        public UserProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields, object DisplayFormat)
+        {
+            var property = new HostUserProperty(Name);
+            _properties.Add(property);
+            return property;
+        }
+
+        public UserProperty Find(string Name, object Custom)
+        {
+            return _properties.FirstOrDefault(p => p.Name == Name);
+        }
+
+        public void Remove(int Index)
+        {
+            _properties.RemoveAt(Index - 1);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _properties.GetEnumerator();
         }
     }
 }

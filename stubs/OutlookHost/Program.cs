@@ -1,7 +1,9 @@
 // Stands in for Outlook running the add-in: it builds an in-memory Outlook from mail files, loads the add-in
 // through the VSTO stand-in as Outlook's add-in loader does, and drives it (start, ribbons, selection, send,
 // shutdown), printing what the add-in answers at each step. The add-in's own log lines print with "Kleos:".
+// What the add-in's shells hold is read from the add-in's private fields, as a debugger would show it.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -13,8 +15,10 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools.Outlook;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
-using TelroVo.Core.DocumentHelper.Mail;
 using TelroVo.Core.KleosOutlookAddIn;
+using TelroVo.Core.Outlook.Model;
+using TelroVo.Kleos.Outlook.Infrastractures;
+using TelroVo.Kleos.Outlook.ViewModel;
 
 namespace OutlookHost
 {
@@ -32,6 +36,15 @@ namespace OutlookHost
                 Console.Error.WriteLine("usage: OutlookHost.exe <mail file> [<mail file> ...]");
                 Console.Error.WriteLine("  a mail file: From:, To:, Cc: and Subject: lines, an empty line, then the body");
                 return 2;
+            }
+
+            if (AppDomain.CurrentDomain.IsDefaultAppDomain())
+            {
+                // Outlook's add-in loader runs an add-in in an application domain of its own, configured by the
+                // add-in's configuration file. The host runs there too: its Outlook objects are plain .NET objects.
+                var folder = AppDomain.CurrentDomain.BaseDirectory;
+                var setup = new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = Path.Combine(folder, "TelroVo.Core.Outlook.AddIn.dll.config") };
+                return AppDomain.CreateDomain("TelroVo.Core.Outlook.AddIn", null, setup).ExecuteAssembly(typeof(Program).Assembly.Location, args);
             }
 
             Trace.Listeners.Add(new ConsoleTraceListener());
@@ -68,6 +81,7 @@ namespace OutlookHost
             entryPoint.FinishInitialization();
             Pump();
             Console.WriteLine("  task panes made by the add-in: " + addin.CustomTaskPanes.Count);
+            ShowShell("the main window's", Shells(addin).First());
 
             Step("Ribbons: the custom UI of each ribbon");
             var extensibility = (IRibbonExtensibility)((IAddInExtension)addin).RequestService(typeof(IRibbonExtensibility).GUID);
@@ -85,43 +99,67 @@ namespace OutlookHost
             Step("The Kleos button is clicked");
             explorerRibbon.Callback("KleosButton", "onAction", explorer, true);
             Pump();
-            Console.WriteLine("  the pane's content, the Kleos shell, is WPF, which Mono lacks: not shown");
+            Console.WriteLine("  the pane would show the shell's page, which is WPF, which Mono lacks: not shown");
             ShowKleosButton(explorerRibbon, explorer);
+            ShowShell("the main window's", Shells(addin).First());
 
             Step("Selection changes to " + mails.Length + " mail(s)");
             explorer.Select(mails);
             Pump();
             ShowKleosButton(explorerRibbon, explorer);
+            ShowShell("the main window's", Shells(addin).First());
 
             Step("A reply is written in a mail window");
             var reply = (HostMailItem)outlook.CreateItem(OlItemType.olMailItem);
             reply.Subject = "RE: " + mails[0].Subject;
             reply.Recipients.Add(mails[0].SenderName + " <" + mails[0].SenderEmailAddress + ">");
-            var threadId = ThreadIDManager.CreateThreadID();
-            reply.Body = ThreadIDManager.SetThreadID(ref threadId, "Thank you, received.");
+            reply.Body = "Thank you, received.";
             reply.Display(false);
+            Pump();
             var inspector = (Inspector)outlook.HostInspectors.Cast<HostInspector>().Last();
             ShowKleosButton(ribbons["Microsoft.Outlook.Mail.Compose"], inspector);
-            Console.WriteLine("  the Kleos pane (WPF) would register the reply's filing callback; the host registers one for thread " + threadId);
-            var filed = false;
-            ((ThisAddIn)addin).MailInSending[threadId] = Tuple.Create<Func<object, Task<bool>>, object>(
-                state =>
-                {
-                    filed = true;
-                    Console.WriteLine("  filing callback ran with: " + state);
-                    return Task.FromResult(true);
-                },
-                "reply to \"" + mails[0].Subject + "\"");
+            var replyShell = Shells(addin).Last();
+            ShowShell("the mail window's", replyShell);
 
-            Step("The reply is sent");
-            var sent = outlook.Send(reply);
+            Step("The reply is sent and filed");
+            Console.WriteLine("  the new-mail page sends and files once the user is signed in, which needs the firm's server;");
+            Console.WriteLine("  the host does what the page does: it sends through the mail the add-in handed the page, with a");
+            Console.WriteLine("  filing callback that reports instead of uploading");
+            var replyInfo = replyShell.EnvironmentVM.MailItem;
+            var filed = false;
+            replyInfo.MailItemWrappedInfo.SendMail(replyInfo, mail =>
+            {
+                filed = true;
+                Console.WriteLine("  filing callback ran for " + Describe(mail));
+                return Task.FromResult(true);
+            });
             Pump();
-            Console.WriteLine("  sent: " + sent + "; filing callback run: " + filed + "; mails in Sent Items: " + session.SentItems.Items.Count);
+            Console.WriteLine("  sent: " + reply.Sent + "; filing callback run: " + filed + "; callbacks waiting: " + ((ThisAddIn)addin).MailInSending.Count
+                + "; mails in Sent Items: " + session.SentItems.Items.Count);
 
             Step("Shutdown");
             entryPoint.OnShutdown();
-            Console.WriteLine("  add-in handlers left on Outlook's events: " + outlook.Handlers);
+            Console.WriteLine("  add-in handlers left on Outlook's events: " + outlook.Handlers + "; shells left: " + Shells(addin).Count());
             return 0;
+        }
+
+        private static IEnumerable<ShellViewModel> Shells(OutlookAddInBase addin)
+        {
+            var shells = (IDictionary<Guid, IShellViewModel>)typeof(ThisAddIn).GetField("_shells", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(addin);
+            return shells.Values.Cast<ShellViewModel>().ToList();
+        }
+
+        private static void ShowShell(string window, ShellViewModel shell)
+        {
+            Console.WriteLine("  " + window + " shell shows " + (shell.Content?.GetType().Name ?? "no page")
+                + "; its environment's current mail: " + Describe(shell.EnvironmentVM.MailItem));
+        }
+
+        private static string Describe(MailItemInfo mail)
+        {
+            return mail == null ? "none" : "\"" + mail.Subject + "\" from " + mail.From?.Email + ", to " + string.Join(", ", mail.TO.Select(r => r.Email))
+                + (mail.CC.Count == 0 ? string.Empty : ", cc " + string.Join(", ", mail.CC.Select(r => r.Email)))
+                + (mail.IsNewMail ? ", new" : ", received") + (mail.ThreadID == null ? string.Empty : ", thread " + mail.ThreadID);
         }
 
         private static void Step(string title)

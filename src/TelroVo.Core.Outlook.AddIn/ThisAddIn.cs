@@ -21,9 +21,10 @@ using TelroVo.Kleos.Outlook.Infrastractures.WPF;
 namespace TelroVo.Core.KleosOutlookAddIn
 {
     /// <summary>
-    /// The add-in inside Outlook. At start it follows Outlook's main window and every mail window, gives each
-    /// a Kleos task pane (shown and hidden by the ribbon's Kleos button), hands the selected mails on once the
-    /// selection has settled, and runs the filing callback of a mail when Outlook sends it.
+    /// The add-in inside Outlook. At start it makes its services (ThisAddIn.2.cs), follows Outlook's main window
+    /// and every mail window, gives each a Kleos shell in a task pane (shown and hidden by the ribbon's Kleos
+    /// button), hands the selected mails to the main window's shell once the selection has settled, and runs the
+    /// filing callback of a mail when Outlook sends it.
     /// </summary>
     public sealed partial class ThisAddIn
     {
@@ -469,7 +470,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 return;
             }
 
-            Log("Mail handed on" + (shell == null ? " (no Kleos pane yet)" : string.Empty) + ": " + Describe(info));
+            Log("Mail handed to the Kleos shell" + (shell == null ? " (none yet)" : string.Empty) + ": " + Describe(info));
             shell?.NotifyMailItemChanged(info);
         }
 
@@ -481,7 +482,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 infos.Add(await ToMailItemInfo(mail));
             }
 
-            Log(infos.Count + " mails handed on" + (shell == null ? " (no Kleos pane yet)" : string.Empty) + ": "
+            Log(infos.Count + " mails handed to the Kleos shell" + (shell == null ? " (none yet)" : string.Empty) + ": "
                 + string.Join("; ", infos.Select(Describe)));
             shell?.NotifyMultipleMailItemSelected(infos.ToArray());
         }

@@ -151,8 +151,8 @@ namespace OutlookHost
 
         private static void ShowShell(string window, ShellViewModel shell)
         {
-            Console.WriteLine("  " + window + " shell shows " + (shell.Content?.GetType().Name ?? "no page")
-                + "; its environment's current mail: " + Describe(shell.EnvironmentVM.MailItem));
+            Console.WriteLine("  " + window + " shell shows " + (shell.Content?.GetType().Name ?? "no page") + " (signed in: " + shell.IsLogged
+                + "); its environment's current mail: " + Describe(shell.EnvironmentVM.MailItem));
         }
 
         private static string Describe(MailItemInfo mail)

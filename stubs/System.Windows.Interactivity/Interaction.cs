@@ -7,6 +7,29 @@ namespace System.Windows.Interactivity
             DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction),
                 new FrameworkPropertyMetadata(OnBehaviorsChanged));
 
+        private static readonly DependencyProperty TriggersProperty =
+            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction),
+                new FrameworkPropertyMetadata(OnTriggersChanged));
+
+        /// <summary>
+        /// The triggers of <paramref name="obj"/>, created and attached to it on first use.
+        /// </summary>
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            if (obj == null)
+            {
+                throw new ArgumentNullException(nameof(obj));
+            }
+
+            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection();
+                obj.SetValue(TriggersProperty, triggers);
+            }
+            return triggers;
+        }
+
         /// <summary>
         /// The behaviors of <paramref name="obj"/>, created and attached to it on first use.
         /// </summary>
@@ -45,6 +68,28 @@ namespace System.Windows.Interactivity
                     throw new InvalidOperationException("The behavior collection is already attached to another element.");
                 }
                 newBehaviors.Attach(obj);
+            }
+        }
+
+        private static void OnTriggersChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            var oldTriggers = (IAttachedObject)e.OldValue;
+            var newTriggers = (IAttachedObject)e.NewValue;
+            if (oldTriggers == newTriggers)
+            {
+                return;
+            }
+            if (oldTriggers != null && oldTriggers.AssociatedObject != null)
+            {
+                oldTriggers.Detach();
+            }
+            if (newTriggers != null && obj != null)
+            {
+                if (newTriggers.AssociatedObject != null)
+                {
+                    throw new InvalidOperationException("The trigger collection is already attached to another element.");
+                }
+                newTriggers.Attach(obj);
             }
         }
     }

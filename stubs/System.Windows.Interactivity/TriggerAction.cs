@@ -59,6 +59,14 @@ namespace System.Windows.Interactivity
 
         protected abstract void Invoke(object parameter);
 
+        /// <summary>
+        /// Runs the action for its trigger.
+        /// </summary>
+        internal void CallInvoke(object parameter)
+        {
+            Invoke(parameter);
+        }
+
         protected virtual void OnAttached()
         {
         }

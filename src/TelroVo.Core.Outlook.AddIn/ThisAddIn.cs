@@ -299,6 +299,8 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private void WrappedWindow_Close(object sender, EventArgs e)
         {
             var window = (OutlookExplorer)sender;
+            window.Close -= WrappedWindow_Close;
+            window.InvalidateControl -= WrappedWindow_InvalidateControl;
             _activeWindows.Remove(window);
             _shells.Remove(window.ExplorerGuid);
             ReleaseTaskPane(window.TaskPane);
@@ -313,6 +315,8 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private void WrappedInspectorWindow_Close(object sender, EventArgs e)
         {
             var window = (OutlookInspector)sender;
+            window.Close -= WrappedInspectorWindow_Close;
+            window.InvalidateControl -= WrappedInspectorWindow_InvalidateControl;
             _activeinspectors.Remove(window);
             _shells.Remove(window.InspectorGuid);
             ReleaseTaskPane(window.TaskPane);

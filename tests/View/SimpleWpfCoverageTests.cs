@@ -20,6 +20,7 @@ namespace AddIn_Test_Project.Tests.View
     /// STA thread.
     /// </summary>
     [TestClass]
+    [TestCategory("Windows")]
     public class SimpleWpfCoverageTests
     {
         [TestMethod]

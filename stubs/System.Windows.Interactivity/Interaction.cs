@@ -5,29 +5,18 @@ namespace System.Windows.Interactivity
     {
         private static readonly DependencyProperty BehaviorsProperty =
             DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction),
-                new FrameworkPropertyMetadata(OnBehaviorsChanged));
+                new FrameworkPropertyMetadata(OnCollectionChanged));
 
         private static readonly DependencyProperty TriggersProperty =
             DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction),
-                new FrameworkPropertyMetadata(OnTriggersChanged));
+                new FrameworkPropertyMetadata(OnCollectionChanged));
 
         /// <summary>
         /// The triggers of <paramref name="obj"/>, created and attached to it on first use.
         /// </summary>
         public static TriggerCollection GetTriggers(DependencyObject obj)
         {
-            if (obj == null)
-            {
-                throw new ArgumentNullException(nameof(obj));
-            }
-
-            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
-            if (triggers == null)
-            {
-                triggers = new TriggerCollection();
-                obj.SetValue(TriggersProperty, triggers);
-            }
-            return triggers;
+            return GetCollection(obj, TriggersProperty, () => new TriggerCollection());
         }
 
         /// <summary>
@@ -35,61 +24,44 @@ namespace System.Windows.Interactivity
         /// </summary>
         public static BehaviorCollection GetBehaviors(DependencyObject obj)
         {
+            return GetCollection(obj, BehaviorsProperty, () => new BehaviorCollection());
+        }
+
+        private static T GetCollection<T>(DependencyObject obj, DependencyProperty property, Func<T> create) where T : class
+        {
             if (obj == null)
             {
                 throw new ArgumentNullException(nameof(obj));
             }
 
-            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
-            if (behaviors == null)
+            var collection = (T)obj.GetValue(property);
+            if (collection == null)
             {
-                behaviors = new BehaviorCollection();
-                obj.SetValue(BehaviorsProperty, behaviors);
+                collection = create();
+                obj.SetValue(property, collection);
             }
-            return behaviors;
+            return collection;
         }
 
-        private static void OnBehaviorsChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        private static void OnCollectionChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            var oldBehaviors = (BehaviorCollection)e.OldValue;
-            var newBehaviors = (BehaviorCollection)e.NewValue;
-            if (oldBehaviors == newBehaviors)
+            var oldCollection = (IAttachedObject)e.OldValue;
+            var newCollection = (IAttachedObject)e.NewValue;
+            if (oldCollection == newCollection)
             {
                 return;
             }
-            if (oldBehaviors != null && oldBehaviors.AssociatedObject != null)
+            if (oldCollection != null && oldCollection.AssociatedObject != null)
             {
-                oldBehaviors.Detach();
+                oldCollection.Detach();
             }
-            if (newBehaviors != null && obj != null)
+            if (newCollection != null && obj != null)
             {
-                if (newBehaviors.AssociatedObject != null)
+                if (newCollection.AssociatedObject != null)
                 {
-                    throw new InvalidOperationException("The behavior collection is already attached to another element.");
+                    throw new InvalidOperationException("The collection is already attached to another element.");
                 }
-                newBehaviors.Attach(obj);
-            }
-        }
-
-        private static void OnTriggersChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
-        {
-            var oldTriggers = (IAttachedObject)e.OldValue;
-            var newTriggers = (IAttachedObject)e.NewValue;
-            if (oldTriggers == newTriggers)
-            {
-                return;
-            }
-            if (oldTriggers != null && oldTriggers.AssociatedObject != null)
-            {
-                oldTriggers.Detach();
-            }
-            if (newTriggers != null && obj != null)
-            {
-                if (newTriggers.AssociatedObject != null)
-                {
-                    throw new InvalidOperationException("The trigger collection is already attached to another element.");
-                }
-                newTriggers.Attach(obj);
+                newCollection.Attach(obj);
             }
         }
     }

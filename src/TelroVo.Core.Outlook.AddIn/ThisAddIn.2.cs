@@ -21,6 +21,7 @@ using TelroVo.Kleos.Outlook.ViewModel.Scenarios.Follow_up;
 using TelroVo.Kleos.Outlook.ViewModel.Scenarios.Task;
 using Unity;
 using Unity.Lifetime;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace TelroVo.Core.KleosOutlookAddIn
 {
@@ -219,7 +220,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 ActionAfterSendMail,
                 (ex, info) => Log("Sending \"" + info?.Subject + "\" failed: " + ex.Message),
                 helper.SetCategory,
-                (wordPath, pdfPath, attachmentPath) => Log("No PDF of " + attachmentPath + ": converting needs Word, which the add-in does not drive."),
+                ConvertWordToPdf,
                 option => FindMailWindow(mail)?.Window.Close(CloseMode(option)),
                 ShowDetachedWindow,
                 visible => ShowHidePane(mail, visible),
@@ -237,7 +238,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
         }
 
         /// <summary>
-        /// Sends the mail from Outlook; once Outlook has sent it (ItemSend), the page's filing callback runs, found
+        /// Sends the mail from Outlook; once its copy is in Sent Items, the page's filing callback runs on it, found
         /// by the thread id written in the mail.
         /// </summary>
         private void SendMail(MailItem mail, MailHelper helper, MailItemInfo info, Func<MailItemInfo, Task<bool>> onMailSent)
@@ -246,6 +247,29 @@ namespace TelroVo.Core.KleosOutlookAddIn
             info.ThreadID = threadId;
             MailInSending[threadId] = Tuple.Create<Func<object, Task<bool>>, object>(state => onMailSent((MailItemInfo)state), info);
             mail.Send();
+        }
+
+        /// <summary>
+        /// Converts a Word document to PDF through Word; a failure is logged, and no PDF is made.
+        /// </summary>
+        private static void ConvertWordToPdf(string wordPath, string pdfPath, string attachmentPath)
+        {
+            Word.Application word = null;
+            try
+            {
+                word = new Word.Application();
+                var document = word.Documents.Open(wordPath);
+                document.ExportAsFixedFormat(pdfPath, Word.WdExportFormat.wdExportFormatPDF);
+                document.Close(false);
+            }
+            catch (System.Exception ex)
+            {
+                Log("No PDF of " + attachmentPath + ": " + ex.Message);
+            }
+            finally
+            {
+                word?.Quit();
+            }
         }
 
         private static void WriteUserProperties(MailHelper helper, NotifyCollectionChangedEventArgs e)

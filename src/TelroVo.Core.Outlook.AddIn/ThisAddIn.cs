@@ -24,7 +24,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
     /// The add-in inside Outlook. At start it makes its services (ThisAddIn.2.cs), follows Outlook's main window
     /// and every mail window, gives each a Kleos shell in a task pane (shown and hidden by the ribbon's Kleos
     /// button), hands the selected mails to the main window's shell once the selection has settled, and runs the
-    /// filing callback of a mail when Outlook sends it.
+    /// filing callback of a mail sent from the pane on its copy in Sent Items.
     /// </summary>
     public sealed partial class ThisAddIn
     {
@@ -417,6 +417,10 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 {
                     await ChangedMail(mails[0], shell, window.Token);
                 }
+                else if (mails.Length == 0)
+                {
+                    shell?.NavigateToCourtesyView();
+                }
                 else
                 {
                     await NotifyMultipleItemSelected(mails, shell);
@@ -480,6 +484,13 @@ namespace TelroVo.Core.KleosOutlookAddIn
             foreach (var mail in items)
             {
                 infos.Add(await ToMailItemInfo(mail));
+            }
+
+            if (infos.Any(m => m.IsDraft))
+            {
+                // Several drafts can't be filed.
+                shell?.NavigateToCourtesyView(CourtesyStatus.DRAFT_MAIL);
+                return;
             }
 
             Log(infos.Count + " mails handed to the Kleos shell" + (shell == null ? " (none yet)" : string.Empty) + ": "
@@ -578,9 +589,9 @@ namespace TelroVo.Core.KleosOutlookAddIn
         }
 
         /// <summary>
-        /// Starts a new mail with the given body, marked with the given thread (or a new one).
+        /// Starts a new mail with the given body and subject.
         /// </summary>
-        private void OpenNewPreparedEmail(string body, string threadId)
+        private void OpenNewPreparedEmail(string body, string subject)
         {
             if (Application == null)
             {
@@ -588,7 +599,8 @@ namespace TelroVo.Core.KleosOutlookAddIn
             }
 
             var mail = (MailItem)Application.CreateItem(OlItemType.olMailItem);
-            mail.HTMLBody = ThreadIDManager.SetThreadID(ref threadId, body);
+            mail.Subject = subject;
+            mail.HTMLBody = body;
             mail.Display(false);
         }
 
@@ -603,22 +615,21 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private void Application_ItemSend(object Item, ref bool Cancel)
         {
             var threadId = Item is MailItem mail ? new MailHelper(mail).GetThreadID() : null;
-            if (threadId == null || !MailInSending.TryGetValue(threadId, out var sending))
+            if (threadId != null && MailInSending.ContainsKey(threadId))
             {
-                return;
+                Log("Sending " + threadId + ": its filing callback runs once its copy is in Sent Items.");
             }
-
-            MailInSending.Remove(threadId);
-            Log("Sending " + threadId + ": its filing callback runs once Outlook has sent it.");
-
-            // Posted, so that Outlook finishes sending before the callback runs.
-            TheWindowsFormsSynchronizationContext.Post(_ => _ = ManageSentMail(sending.Item1, sending.Item2), null);
         }
 
-        private async Task ManageSentMail(Func<object, Task<bool>> callback, object state)
+        /// <summary>
+        /// Files the sent mail: the mail as the pages see it, wrapped now around its copy in Sent Items (the item
+        /// sent can no longer be used), is given to its filing callback.
+        /// </summary>
+        private async Task ManageSentMail(Func<object, Task<bool>> callback, object state, MailItem sentCopy)
         {
             try
             {
+                ((MailItemInfo)state).MailItemWrappedInfo = (await ToMailItemInfo(sentCopy)).MailItemWrappedInfo;
                 var filed = await callback(state);
                 Log("Filing callback " + (filed ? "succeeded." : "failed."));
                 if (filed)
@@ -693,6 +704,12 @@ namespace TelroVo.Core.KleosOutlookAddIn
             {
                 Log("Sent: \"" + mail.Subject + "\"");
                 _ribbon?.InvalidateControl(KleosOutlookRibbon.KleosGroupId);
+                var threadId = new MailHelper(mail).GetThreadID();
+                if (threadId != null && MailInSending.TryGetValue(threadId, out var sending))
+                {
+                    MailInSending.Remove(threadId);
+                    _ = ManageSentMail(sending.Item1, sending.Item2, mail);
+                }
             }
         }
 

@@ -11,7 +11,7 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class MailItemInfo
     {
-        private readonly MailItemWrappedInfo _wrapped;
+        private MailItemWrappedInfo _wrapped;
         private string _subject;
         private string _body;
         private string _bodyHtml;
@@ -35,9 +35,13 @@ namespace TelroVo.Core.Outlook.Model
             _wrapped = mailItemWrappedInfo;
         }
 
+        /// <summary>
+        /// The Outlook mail this mail is; a mail sent is wrapped anew around its copy in Sent Items.
+        /// </summary>
         public MailItemWrappedInfo MailItemWrappedInfo
         {
             get { return _wrapped; }
+            set { _wrapped = value; }
         }
 
         public AdditionalInfo AdditionalInfo { get; set; }

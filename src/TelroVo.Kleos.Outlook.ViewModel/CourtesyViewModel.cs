@@ -63,9 +63,26 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             Subscribe<MultipleMailItemSelectedEvent, MailItemInfo[]>(mails =>
             {
                 MultipleMailItemSelected = mails;
-                NavigateTo<ISearchCasesViewModel>(NavigationMode.Overwrite, new Dictionary<string, object> { { nameof(MultipleMailItemSelected), mails } });
+                SearchCases();
             });
             return base.OnLoaded();
+        }
+
+        /// <summary>
+        /// Shown for several mails, the page leads them on to the case search.
+        /// </summary>
+        public override Task OnDataLoaded()
+        {
+            if (MultipleMailItemSelected != null)
+            {
+                SearchCases();
+            }
+            return base.OnDataLoaded();
+        }
+
+        private void SearchCases()
+        {
+            NavigateTo<ISearchCasesViewModel>(NavigationMode.Overwrite, new Dictionary<string, object> { { nameof(MultipleMailItemSelected), MultipleMailItemSelected } });
         }
     }
 }

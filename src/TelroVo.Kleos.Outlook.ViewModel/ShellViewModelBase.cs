@@ -149,11 +149,17 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
-        /// Several mails are selected together in the shell's window: the pages hear of them.
+        /// Several mails are selected together in the shell's window: the pages hear of them; when the page
+        /// shown does not move on by itself, the courtesy page leads them on to their filing.
         /// </summary>
         public void NotifyMultipleMailItemSelected(MailItemInfo[] mailItemsInfo)
         {
+            var shown = Content;
             MessageBroker?.Publish<MultipleMailItemSelectedEvent, MailItemInfo[]>(mailItemsInfo);
+            if (ReferenceEquals(shown, Content))
+            {
+                Navigate<ICourtesyViewModel>(NavigationMode.Overwrite, new Dictionary<string, object> { { nameof(CourtesyViewModel.MultipleMailItemSelected), mailItemsInfo } });
+            }
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
 
 namespace OutlookHost
@@ -48,7 +49,8 @@ namespace OutlookHost
         }
 
         /// <summary>
-        /// Sends as Outlook does: ItemSend first (a handler may cancel), then the mail goes to Sent Items.
+        /// Sends as Outlook does: ItemSend first (a handler may cancel), then the mail's window closes, the item
+        /// moves on (any use of it fails from then on) and Sent Items gets a copy of it, of its own entry id.
         /// </summary>
         public bool Send(HostMailItem mail)
         {
@@ -56,9 +58,10 @@ namespace OutlookHost
             _itemSend?.Invoke(mail, ref cancel);
             if (!cancel)
             {
-                mail.MarkSent();
-                ((HostNameSpace)Session).SentItems.HostItems.Add(mail);
                 HostInspectors.Cast<HostInspector>().FirstOrDefault(i => i.CurrentItem == mail)?.Close(OlInspectorClose.olDiscard);
+                var copy = mail.SentCopy();
+                mail.Moved = true;
+                ((HostNameSpace)Session).SentItems.HostItems.Add(copy);
             }
 
             return !cancel;
@@ -352,31 +355,49 @@ namespace OutlookHost
         }
     }
 
+    /// <summary>
+    /// A mail. Once sent it has moved on, as in Outlook: every use of it fails ("moved or deleted").
+    /// </summary>
     internal sealed class HostMailItem : MailItem
     {
         private static int _lastId;
         private readonly HostApplication _application;
         private readonly HostRecipients _recipients = new HostRecipients();
+        private readonly Attachments _attachments = new HostAttachments();
+        private readonly UserProperties _userProperties = new HostUserProperties();
+        private readonly string _senderName;
+        private readonly string _senderEmailAddress;
+        private readonly DateTime _receivedTime;
+        private string _entryId;
+        private string _subject;
+        private string _body;
+        private bool _sent;
+        private DateTime _lastModificationTime;
+        private OlImportance _importance;
+        private string _categories;
+        private string _sentOnBehalfOfName;
 
         public HostMailItem(HostApplication application, string senderName, string senderAddress, string subject, string body, bool sent)
         {
             _application = application;
-            SenderName = senderName;
-            SenderEmailAddress = senderAddress;
-            Subject = subject;
-            Body = body;
-            Sent = sent;
-            EntryID = sent ? NewEntryId() : null;
-            ReceivedTime = DateTime.Now;
-            LastModificationTime = DateTime.Now;
-            Importance = OlImportance.olImportanceNormal;
+            _senderName = senderName;
+            _senderEmailAddress = senderAddress;
+            _subject = subject;
+            _body = body;
+            _sent = sent;
+            _entryId = sent ? NewEntryId() : null;
+            _receivedTime = DateTime.Now;
+            _lastModificationTime = DateTime.Now;
+            _importance = OlImportance.olImportanceNormal;
         }
 
-        public string EntryID { get; private set; }
+        public bool Moved { get; set; }
 
-        public string Subject { get; set; }
+        public string EntryID => Live._entryId;
 
-        public string Body { get; set; }
+        public string Subject { get => Live._subject; set => Live._subject = value; }
+
+        public string Body { get => Live._body; set => Live._body = value; }
 
         public string HTMLBody
         {
@@ -384,31 +405,33 @@ namespace OutlookHost
             set { Body = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(value ?? string.Empty, "<[^>]*>", string.Empty)); }
         }
 
-        public string SenderName { get; }
+        public string SenderName => Live._senderName;
 
-        public string SenderEmailAddress { get; }
+        public string SenderEmailAddress => Live._senderEmailAddress;
 
-        public bool Sent { get; private set; }
+        public bool Sent => Live._sent;
 
-        public DateTime ReceivedTime { get; }
+        public DateTime ReceivedTime => Live._receivedTime;
 
-        public DateTime LastModificationTime { get; private set; }
+        public DateTime LastModificationTime => Live._lastModificationTime;
 
-        public Recipients Recipients => _recipients;
+        public Recipients Recipients => Live._recipients;
 
-        public OlImportance Importance { get; set; }
+        public OlImportance Importance { get => Live._importance; set => Live._importance = value; }
 
-        public string Categories { get; set; }
+        public string Categories { get => Live._categories; set => Live._categories = value; }
 
-        public string SentOnBehalfOfName { get; set; }
+        public string SentOnBehalfOfName { get => Live._sentOnBehalfOfName; set => Live._sentOnBehalfOfName = value; }
 
-        public Attachments Attachments { get; } = new HostAttachments();
+        public Attachments Attachments => Live._attachments;
 
-        public UserProperties UserProperties { get; } = new HostUserProperties();
+        public UserProperties UserProperties => Live._userProperties;
+
+        private HostMailItem Live => Moved ? throw new COMException("The item has been moved or deleted.") : this;
 
         public void Display(object Modal)
         {
-            _application.HostInspectors.Open(new HostInspector(_application.HostInspectors, this));
+            _application.HostInspectors.Open(new HostInspector(_application.HostInspectors, Live));
         }
 
         /// <summary>
@@ -416,8 +439,8 @@ namespace OutlookHost
         /// </summary>
         public void Save()
         {
-            EntryID = EntryID ?? NewEntryId();
-            LastModificationTime = DateTime.Now;
+            Live._entryId = _entryId ?? NewEntryId();
+            _lastModificationTime = DateTime.Now;
         }
 
         /// <summary>
@@ -443,13 +466,22 @@ namespace OutlookHost
 
         public void Send()
         {
-            _application.Send(this);
+            _application.Send(Live);
         }
 
-        public void MarkSent()
+        /// <summary>
+        /// The mail as it is kept in Sent Items: sent, with its own entry id, the same sender, subject, body (and
+        /// so thread id) and recipients.
+        /// </summary>
+        public HostMailItem SentCopy()
         {
-            Sent = true;
-            EntryID = NewEntryId();
+            var copy = new HostMailItem(_application, SenderName, SenderEmailAddress, Subject, Body, true);
+            foreach (Recipient recipient in Recipients)
+            {
+                copy.Recipients.Add(recipient.Name + " <" + recipient.Address + ">").Type = recipient.Type;
+            }
+
+            return copy;
         }
 
         private static string NewEntryId()

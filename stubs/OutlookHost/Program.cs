@@ -131,11 +131,14 @@ namespace OutlookHost
             {
                 filed = true;
                 Console.WriteLine("  filing callback ran for " + Describe(mail));
+                mail.MailItemWrappedInfo.Save();
+                Console.WriteLine("  it saved the mail to upload, from Sent Items' copy " + session.SentItems.HostItems.Last().EntryID + ": "
+                    + string.Join(" | ", File.ReadAllLines(mail.MailItemWrappedInfo.Path).Take(2)));
                 return Task.FromResult(true);
             });
             Pump();
-            Console.WriteLine("  sent: " + reply.Sent + "; filing callback run: " + filed + "; callbacks waiting: " + ((ThisAddIn)addin).MailInSending.Count
-                + "; mails in Sent Items: " + session.SentItems.Items.Count);
+            Console.WriteLine("  the mail sent has moved on: " + reply.Moved + "; filing callback run: " + filed + "; callbacks waiting: "
+                + ((ThisAddIn)addin).MailInSending.Count + "; mails in Sent Items: " + session.SentItems.Items.Count);
 
             Step("Shutdown");
             entryPoint.OnShutdown();

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools.Outlook;
@@ -10,6 +13,7 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using OutlookHost;
 using TelroVo.Core.KleosOutlookAddIn;
+using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.ViewModel;
 using Unity;
@@ -27,18 +31,11 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         [TestMethod]
         public void Startup_SelectionReachesTheMainWindowShell_ShutdownReleasesIt()
         {
-            var session = new HostNameSpace(new HostRecipient("Office", "office@example.com", OlMailRecipientType.olTo));
-            var explorer = new HostExplorer(session.Inbox);
-            var outlook = new HostApplication(session, explorer);
+            var outlook = Outlook(out var session, out var explorer);
             var mail = new HostMailItem(outlook, "Anna Berg", "anna@example.com", "Contract draft", "Please see the draft.", true);
             session.Inbox.HostItems.Add(mail);
-            var hostServices = new ServiceContainer();
-            hostServices.AddService(typeof(Application), outlook);
-            var addin = new ThisAddIn(new Factory(), hostServices);
+            var addin = Start(outlook);
             IEntryPoint entryPoint = addin;
-
-            entryPoint.Initialize();
-            entryPoint.FinishInitialization();
             var container = (IUnityContainer)Field(addin, "_container");
             Assert.IsNotNull(container, "Startup makes the container.");
             var shells = (IDictionary<Guid, IShellViewModel>)Field(addin, "_shells");
@@ -60,6 +57,141 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             Assert.AreEqual(0, shells.Count);
             Assert.IsNull(Field(addin, "_container"));
             Assert.AreEqual(0, addin.CustomTaskPanes.Count);
+        }
+
+        /// <summary>
+        /// The item sent can no longer be used: the filing callback saves the copy that Sent Items gets.
+        /// </summary>
+        [TestMethod]
+        public void SendAndFile_TheFilingCallbackRunsOnTheSentItemsCopy()
+        {
+            var outlook = Outlook(out _, out _);
+            var addin = Start(outlook);
+            var reply = (HostMailItem)outlook.CreateItem(OlItemType.olMailItem);
+            reply.Subject = "RE: Contract draft";
+            reply.Recipients.Add("Anna Berg <anna@example.com>");
+            reply.Display(false);
+            var info = Shells(addin).Last().EnvironmentVM.MailItem;
+            string saved = null;
+
+            info.MailItemWrappedInfo.SendMail(info, mail =>
+            {
+                mail.MailItemWrappedInfo.Save();
+                saved = File.ReadAllText(mail.MailItemWrappedInfo.Path);
+                return Task.FromResult(true);
+            });
+            PumpDispatcher(100);
+
+            Assert.IsTrue(reply.Moved);
+            StringAssert.Contains(saved, "Subject: RE: Contract draft");
+            Assert.AreEqual(0, addin.MailInSending.Count);
+            ((IEntryPoint)addin).OnShutdown();
+        }
+
+        /// <summary>
+        /// A Word document goes through Word's object model, which here hands it to LibreOffice: a stand-in
+        /// soffice on the PATH writes the PDF.
+        /// </summary>
+        [TestMethod]
+        public void ConvertWordToPdf_WritesThePdfThroughWord()
+        {
+            var outlook = Outlook(out var session, out var explorer);
+            var mail = new HostMailItem(outlook, "Anna Berg", "anna@example.com", "Contract draft", "Please see the draft.", true);
+            session.Inbox.HostItems.Add(mail);
+            var addin = Start(outlook);
+            explorer.Select(mail);
+            PumpDispatcher(800);
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var soffice = Path.Combine(folder, "soffice");
+            File.WriteAllText(soffice, "#!/bin/sh\nwhile [ $# -gt 1 ]; do [ \"$1\" = --outdir ] && dir=$2; shift; done\nname=$(basename \"$1\")\ncp \"$1\" \"$dir/${name%.*}.pdf\"\n");
+            Process.Start("chmod", "+x " + soffice).WaitForExit();
+            var word = Path.Combine(folder, "contract.docx");
+            File.WriteAllText(word, "the contract");
+            var path = System.Environment.GetEnvironmentVariable("PATH");
+            System.Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + path);
+            try
+            {
+                Shells(addin).First().EnvironmentVM.MailItem.MailItemWrappedInfo.ConvertWordToPdf(word, Path.Combine(folder, "out.pdf"), "contract.docx");
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("PATH", path);
+                ((IEntryPoint)addin).OnShutdown();
+            }
+
+            Assert.AreEqual("the contract", File.ReadAllText(Path.Combine(folder, "out.pdf")));
+        }
+
+        [TestMethod]
+        public void NewPreparedEmail_OpensANewMailWithTheBodyAndTheSubject()
+        {
+            var outlook = Outlook(out var session, out var explorer);
+            var mail = new HostMailItem(outlook, "Anna Berg", "anna@example.com", "Contract draft", "Please see the draft.", true);
+            session.Inbox.HostItems.Add(mail);
+            var addin = Start(outlook);
+            explorer.Select(mail);
+            PumpDispatcher(800);
+
+            Shells(addin).First().EnvironmentVM.MailItem.MailItemWrappedInfo.NewPreparedEmail("Download it here.", "New version");
+
+            var opened = (HostMailItem)outlook.HostInspectors.Cast<HostInspector>().Single().CurrentItem;
+            Assert.AreEqual("New version", opened.Subject);
+            Assert.AreEqual("Download it here.", opened.Body);
+            ((IEntryPoint)addin).OnShutdown();
+        }
+
+        /// <summary>
+        /// No mail shows Courtesy; several mails with a draft among them show Courtesy telling that drafts can't
+        /// be filed; several mails go on through Courtesy to the case search with the mails to file.
+        /// </summary>
+        [TestMethod]
+        public void Selection_OfNoMailOrOfSeveral_ShowsCourtesyOrLeadsToTheCaseSearch()
+        {
+            var outlook = Outlook(out var session, out var explorer);
+            var first = new HostMailItem(outlook, "Anna Berg", "anna@example.com", "Contract draft", "Please see the draft.", true);
+            var second = new HostMailItem(outlook, "Registry", "registry@example.com", "Hearing date set", "On 3 May.", true);
+            var draft = new HostMailItem(outlook, "Office", "office@example.com", "Reply", "Not yet sent.", false);
+            draft.Save();
+            var addin = Start(outlook);
+            var shell = Shells(addin).Single();
+
+            explorer.Select();
+            PumpDispatcher(800);
+            Assert.AreEqual(CourtesyStatus.WaitingForInformation, ((CourtesyViewModel)shell.Content).Status);
+
+            explorer.Select(first, draft);
+            PumpDispatcher(800);
+            Assert.AreEqual(CourtesyStatus.DRAFT_MAIL, ((CourtesyViewModel)shell.Content).Status);
+
+            explorer.Select(first, second);
+            PumpDispatcher(800);
+            Assert.AreEqual(2, ((SearchCasesViewModel)shell.Content).MultipleMailItemSelected.Length);
+            ((IEntryPoint)addin).OnShutdown();
+        }
+
+        private static HostApplication Outlook(out HostNameSpace session, out HostExplorer explorer)
+        {
+            session = new HostNameSpace(new HostRecipient("Office", "office@example.com", OlMailRecipientType.olTo));
+            explorer = new HostExplorer(session.Inbox);
+            return new HostApplication(session, explorer);
+        }
+
+        /// <summary>
+        /// The add-in loaded on the stand-in Outlook as Outlook loads it.
+        /// </summary>
+        private static ThisAddIn Start(HostApplication outlook)
+        {
+            var hostServices = new ServiceContainer();
+            hostServices.AddService(typeof(Application), outlook);
+            var addin = new ThisAddIn(new Factory(), hostServices);
+            ((IEntryPoint)addin).Initialize();
+            ((IEntryPoint)addin).FinishInitialization();
+            return addin;
+        }
+
+        private static IEnumerable<ShellViewModel> Shells(ThisAddIn addin)
+        {
+            return ((IDictionary<Guid, IShellViewModel>)Field(addin, "_shells")).Values.Cast<ShellViewModel>().ToList();
         }
 
         private static object Field(ThisAddIn addin, string name)

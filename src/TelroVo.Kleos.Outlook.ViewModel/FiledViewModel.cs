@@ -162,7 +162,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             HasAttachments = MailItem?.Attachments?.Any() == true;
             ImportAsDetached = _settingsService?.GetSettings(SaveAttachmentsSeparatelyKey) is bool detached && detached;
             DescriptionBoxVisibility = ImportAsDetached ? Visibility.Collapsed : Visibility.Visible;
-            if (MailItem == null || _casesService == null)
+            if ((MailItem == null && SelectedCase == null) || _casesService == null)
             {
                 return;
             }
@@ -186,7 +186,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                     MailItem.DocumentId = saved.DocumentIdMailSaved;
                     MailItem.CaseID = saved.ID;
                     MailItem.AdditionalInfo.CaseDTO = saved;
-                    NavigateTo<IMenuViewModel>();
+                    NavigateTo<IMenuViewModel>(NavigationMode.Overwrite, new Dictionary<string, object> { { "EnableFollowUpButton", true } });
                     return;
                 }
 
@@ -233,10 +233,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
 
             SelectedCase = caseInfo;
+            var mail = MailItem ?? MultipleMailItemSelected?.FirstOrDefault();
             FolderInfo folder = null;
-            if (_casesService != null && MailItem != null)
+            if (_casesService != null && mail != null)
             {
-                folder = (await _casesService.GetFolderForCase(caseInfo.ID, (int)MailItem.BoxType, CancellationToken))?.FirstOrDefault();
+                folder = (await _casesService.GetFolderForCase(caseInfo.ID, (int)mail.BoxType, CancellationToken))?.FirstOrDefault();
             }
             folder = folder ?? caseInfo.Folders?.FirstOrDefault();
             if (folder == null)
@@ -246,11 +247,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
             var box = new CaseViewModel(null, caseInfo, folder, ImportAsDetached, LocalizationService, MessageBroker);
             var mainRow = (FolderViewModel)box.Children[0];
-            mainRow.AttachmentDto = new AttachmentsInfo { Name = MailItem.Subject + MailExtension, FolderID = folder.ID, CaseID = caseInfo.ID };
+            mainRow.AttachmentDto = new AttachmentsInfo { Name = mail?.Subject + MailExtension, FolderID = folder.ID, CaseID = caseInfo.ID };
             mainRow.IsSelected = true;
             if (ImportAsDetached)
             {
-                foreach (var attachment in MailItem.Attachments ?? new List<AttachmentsInfo>())
+                foreach (var attachment in MailItem?.Attachments ?? new List<AttachmentsInfo>())
                 {
                     attachment.CaseID = caseInfo.ID;
                     attachment.FolderID = folder.ID;
@@ -318,6 +319,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                         document.Description = row.Description;
                         document.CaseID = box.ID;
                         document.FolderID = row.ID;
+                        document.Path = MailItem.MailItemWrappedInfo?.SaveAttachmentOnDisk(document) ?? document.Path;
                         await _mailService.StoreDocument(document, CancellationToken);
                     }
                 }
@@ -326,7 +328,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             NavigateTo<IMenuViewModel>(NavigationMode.Overwrite, new Dictionary<string, object>
             {
                 { "EnableFollowUpButton", true },
-                { "IsAutomaticallyNextStep", MailItem?.AdditionalInfo?.ShowAdditionalSteps == true },
+                { "IsAutomaticallyNextStep", MailItem?.AdditionalInfo?.ShowAdditionalSteps == true || _settingsService?.GetSettings(NewMailViewModel.ShowAdditionalStepsKey) is bool show && show },
                 { nameof(MultipleMailItemSelected), MultipleMailItemSelected }
             });
         }

@@ -73,8 +73,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 if (SetProperty(ref _selectedTemplate, value) && value != null)
                 {
-                    MessageBroker?.Publish<SelectedTemplateEvent, TemplateInfo>(value);
                     NavigationService?.Back();
+                    MessageBroker?.Publish<SelectedTemplateEvent, TemplateInfo>(value);
                 }
             }
         }

@@ -47,6 +47,38 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             NewTaskCommand = new DelegateCommand(() => NavigateTo<ITaskViewModel>(NavigationMode.Push));
             AddFollowUpCommand = new DelegateCommand(() => NavigateTo<IFollowUpViewModel>(NavigationMode.Push));
             NavigateBackCommand = new DelegateCommand(() => NavigateTo<ISearchCasesViewModel>(NavigationMode.Overwrite, Selection()));
+
+            // The activity pages this one opens publish what they created while it is unloaded,
+            // so it hears of it for as long as it lives.
+            SubscribeForLifetime<AppointmentCreatedEvent, AppointmentCreatedEventArgs>(messageBroker, args =>
+            {
+                IsEntityCreatedAppointment = true;
+                EntityCreated(args);
+            });
+            SubscribeForLifetime<TaskCreatedEvent, TaskCreatedEventArgs>(messageBroker, args =>
+            {
+                IsEntityCreatedTask = true;
+                EntityCreated(args);
+            });
+            SubscribeForLifetime<ActivityBookedEvent, ActivityBookedEventArgs>(messageBroker, args =>
+            {
+                IsEntityCreatedActivity = true;
+                EntityCreated(args);
+            });
+            SubscribeForLifetime<FollowUpCreatedEvent, FollowUpCreatedEventArgs>(messageBroker, args =>
+            {
+                EnableFollowUpButtonFinal = false;
+                EntityCreated(args);
+            });
+            SubscribeForLifetime<MultipleEntityEvent, MultipleEntityEventArgs>(messageBroker, args =>
+            {
+                var saved = args.SavedEntity ?? new Dictionary<string, bool>();
+                MultipleEntity = true;
+                IsEntityCreatedAppointment = IsSaved(saved, "AppointmentViewModel");
+                IsEntityCreatedTask = IsSaved(saved, "TaskViewModel");
+                IsEntityCreatedActivity = IsSaved(saved, "BookActivityViewModel");
+                IsEntityCreated = IsEntityCreatedAppointment || IsEntityCreatedTask || IsEntityCreatedActivity;
+            });
         }
 
         /// <summary>
@@ -152,35 +184,6 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         public override Task OnLoaded()
         {
             UnsubscribeAll();
-            Subscribe<AppointmentCreatedEvent, AppointmentCreatedEventArgs>(args =>
-            {
-                IsEntityCreatedAppointment = true;
-                EntityCreated(args);
-            });
-            Subscribe<TaskCreatedEvent, TaskCreatedEventArgs>(args =>
-            {
-                IsEntityCreatedTask = true;
-                EntityCreated(args);
-            });
-            Subscribe<ActivityBookedEvent, ActivityBookedEventArgs>(args =>
-            {
-                IsEntityCreatedActivity = true;
-                EntityCreated(args);
-            });
-            Subscribe<FollowUpCreatedEvent, FollowUpCreatedEventArgs>(args =>
-            {
-                EnableFollowUpButtonFinal = false;
-                EntityCreated(args);
-            });
-            Subscribe<MultipleEntityEvent, MultipleEntityEventArgs>(args =>
-            {
-                var saved = args.SavedEntity ?? new Dictionary<string, bool>();
-                MultipleEntity = true;
-                IsEntityCreatedAppointment = IsSaved(saved, "AppointmentViewModel");
-                IsEntityCreatedTask = IsSaved(saved, "TaskViewModel");
-                IsEntityCreatedActivity = IsSaved(saved, "BookActivityViewModel");
-                IsEntityCreated = IsEntityCreatedAppointment || IsEntityCreatedTask || IsEntityCreatedActivity;
-            });
             Subscribe<MultipleMailItemSelectedEvent, MailItemInfo[]>(mails => MultipleMailItemSelected = mails);
             return base.OnLoaded();
         }

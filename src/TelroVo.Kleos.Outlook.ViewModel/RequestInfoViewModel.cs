@@ -29,6 +29,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         {
             _request = request ?? throw new ArgumentNullException(nameof(request));
             _error = error;
+            if (request.InputType == InputType.DATE && string.IsNullOrEmpty(request.Answer))
+            {
+                // The date picker shows today for an empty answer: the answer is that day.
+                request.Answer = DateTime.Today.ToString(DateFormat, CultureInfo.InvariantCulture);
+            }
             if (request.List != null)
             {
                 ListView = ListMapper.GenerateList(request.List, IsMultiple);

@@ -90,6 +90,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 step.Action = StepDone;
             }
             CurrentViewModel = step;
+            (step as IUserInterfaceObserver)?.OnDataLoaded();
             OnPropertyChanged(nameof(StepDescription));
         }
 

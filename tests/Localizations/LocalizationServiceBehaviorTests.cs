@@ -100,6 +100,31 @@ namespace AddIn_Test_Project.Tests.Localizations
             Assert.AreEqual("2=Seed", service.InitializeMultistring("Seed"));
         }
 
+        [TestMethod]
+        public void ProgramStrings_HaveTheNumberQuestionsTooltip()
+        {
+            // The program's own en-GB.xml, from the sources, as it is copied beside the program.
+            string source = null;
+            for (DirectoryInfo directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); directory != null && source == null; directory = directory.Parent)
+            {
+                string candidate = Path.Combine(directory.FullName, "src", "TelroVo.Kleos.Outlook.Localizations", "Resources", "default", "en-GB.xml");
+                source = File.Exists(candidate) ? candidate : null;
+            }
+            Assert.IsNotNull(source, "the program's en-GB.xml is not found above " + AppDomain.CurrentDomain.BaseDirectory);
+            WriteResource("gb", "en-GB", File.ReadAllText(source));
+            FakeSettingsService settings = new FakeSettingsService();
+            settings.SaveSettings("gb", "CountryCode");
+
+            LocalizationService service = new LocalizationService(settings);
+            service.Initialize(CultureInfo.GetCultureInfo("en-GB"));
+
+            // WizardCreateMailViewModel asks for it with no fallback: the tooltip and the
+            // validation text of the integer and double questions.
+            string path = "Resources/Kleos.Outlook.AddIn/Content_ToolTip/";
+            Assert.AreNotEqual(path, service.LocalizedString(path));
+            Assert.IsFalse(string.IsNullOrWhiteSpace(service.LocalizedString(path)));
+        }
+
         private static void WriteResource(string country, string culture, string xml)
         {
             // The files are written to Resources/<country>/default/<culture>.xml under the test

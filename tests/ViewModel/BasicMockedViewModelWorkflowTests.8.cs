@@ -342,6 +342,10 @@ namespace AddIn_Test_Project.Tests.ViewModel
         private sealed class MockNavigationService : INavigationService
         {
             public readonly List<string> Navigations = new List<string>();
+            /// <summary>
+            /// The values of the last navigation to each view model, by the view model's type name.
+            /// </summary>
+            public readonly Dictionary<string, IDictionary<string, object>> Parameters = new Dictionary<string, IDictionary<string, object>>();
             public ISideShellViewModel SideShell { get; set; }
             public IViewModel Current { get; private set; }
             public bool CanGoBack { get; set; } = true;
@@ -352,7 +356,11 @@ namespace AddIn_Test_Project.Tests.ViewModel
             /// for example "IMenuViewModel:&lt;mode&gt;".
             /// </summary>
             public void NavigateToViewModel<T>() where T : IViewModel { Navigations.Add(typeof(T).Name); }
-            public void NavigateToViewModel<T, Y>(Y parameter, NavigationMode navigationMode) where T : IViewModel where Y : class { Navigations.Add(typeof(T).Name + ":" + navigationMode); }
+            public void NavigateToViewModel<T, Y>(Y parameter, NavigationMode navigationMode) where T : IViewModel where Y : class
+            {
+                Navigations.Add(typeof(T).Name + ":" + navigationMode);
+                Parameters[typeof(T).Name] = parameter as IDictionary<string, object>;
+            }
             public T GetSideShellViewModel<T>(CultureInfo cultureInfo) where T : ISideShellViewModel { return SideShell is T ? (T)SideShell : default(T); }
             public void Back() { Navigations.Add("Back"); }
             public void Clear() { Navigations.Add("Clear"); }

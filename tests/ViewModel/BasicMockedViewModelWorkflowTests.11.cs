@@ -9,8 +9,6 @@ using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.ViewModel;
 using TelroVo.Kleos.Outlook.ViewModel.Events;
-using TelroVo.Kleos.Outlook.ViewModel.Scenarios.Appointment;
-using TelroVo.Kleos.Outlook.ViewModel.Scenarios.Task;
 
 namespace AddIn_Test_Project.Tests.ViewModel
 {

@@ -84,6 +84,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             container.RegisterType<ILoginViewModel, LoginViewModel>();
             container.RegisterType<IAuthorizationViewModel, AuthorizationViewModel>();
             container.RegisterType<ISelectionCountryViewModel, SelectionCountryViewModel>();
+            container.RegisterType<OldVersionViewModel>();
             container.RegisterType<ICourtesyViewModel, CourtesyViewModel>();
             container.RegisterType<IFiledViewModel, FiledViewModel>();
             container.RegisterType<INewMailViewModel, NewMailViewModel>();

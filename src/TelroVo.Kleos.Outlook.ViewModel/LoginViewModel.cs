@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastructures.Services;
+using TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi;
 
 namespace TelroVo.Kleos.Outlook.ViewModel
 {
     /// <summary>
-    /// The sign-in with user name, password and law firm. A user who asked to be remembered is
-    /// signed in again without a password while the token of the last sign-in is kept.
+    /// The sign-in with user name, password and law firm, or through the browser. A user who
+    /// asked to be remembered is signed in again without a password while the token of the last
+    /// sign-in is kept.
     /// </summary>
     public class LoginViewModel : PageViewModelBase, ILoginViewModel
     {
@@ -22,6 +25,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         private readonly IStatePersister _statePersister;
         private readonly ILoginService _loginService;
         private readonly ITokenDataStore _tokenDataStore;
+        private readonly IRestUriEnvironment _restUriEnvironment;
         private string _username;
         private string _lawfirm;
         private string _password;
@@ -42,6 +46,15 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             _isCheck = statePersister?.Load<LoginPersisterState>(EnviromentViewModel.UserInfoKey)?.AutoLogin == true;
 
             LoginCommand = new DelegateCommand(() => RunAsync(Login));
+            LoginWebCommand = new DelegateCommand(() => RunAsync(LoginWeb));
+        }
+
+        /// <param name="restUriEnvironment">reads the firm's configuration, to tell of a newer
+        /// version of the add-in before the sign-in</param>
+        public LoginViewModel(IMessageBroker messageBroker, IEnviromentViewModel environment, ISettingsService settingsService, IStatePersister statePersister, ILoginService loginService, INavigationService navigationService, ILocalizationService localizationService, ITokenDataStore tokenDataStore, IRestUriEnvironment restUriEnvironment)
+            : this(messageBroker, environment, settingsService, statePersister, loginService, navigationService, localizationService, tokenDataStore)
+        {
+            _restUriEnvironment = restUriEnvironment;
         }
 
         public string Username
@@ -86,6 +99,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         public DelegateCommand LoginCommand { get; }
 
         /// <summary>
+        /// Signs in through the browser.
+        /// </summary>
+        public DelegateCommand LoginWebCommand { get; }
+
+        /// <summary>
         /// Signs a remembered user in again while the token of the last sign-in is kept.
         /// </summary>
         public override Task OnLoaded()
@@ -116,12 +134,17 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
             var username = (Username ?? string.Empty).Trim().ToLowerInvariant();
             WkContext context = null;
+            string newVersion = null;
             Exception failure = null;
             await RunBusy(async () =>
             {
                 try
                 {
-                    context = await _loginService.LoginUser(username, Password, Lawfirm?.Trim(), CancellationToken);
+                    newVersion = await NewVersion(username);
+                    if (newVersion == null)
+                    {
+                        context = await _loginService.LoginUser(username, Password, Lawfirm?.Trim(), CancellationToken);
+                    }
                 }
                 catch (OperationCanceledException)
                 {
@@ -132,6 +155,12 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                     failure = exception;
                 }
             });
+
+            if (newVersion != null)
+            {
+                NavigateTo<OldVersionViewModel>(values: new Dictionary<string, object> { { nameof(OldVersionViewModel.NewVersion), newVersion } });
+                return;
+            }
 
             if (context == null)
             {
@@ -144,6 +173,30 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             Complete(context, PasswordLogin, username);
         }
 
+        /// <summary>
+        /// Reads the firm's configuration for the user's site (the law firm in the chosen country):
+        /// when the add-in it offers is newer than this one, keeps its download links and gives its
+        /// version; else null.
+        /// </summary>
+        private async Task<string> NewVersion(string username)
+        {
+            if (_restUriEnvironment == null)
+            {
+                return null;
+            }
+
+            var site = new WkContext { UserName = username, Site = Lawfirm?.Trim() + "." + (_settingsService?.GetSettings("CountryCode") as string), ClientType = ClientType.OutlookDesktop };
+            var version = await _restUriEnvironment.KleosVersion(site, CancellationToken);
+            if (!Version.TryParse(version, out var serverVersion) || serverVersion <= typeof(LoginViewModel).Assembly.GetName().Version)
+            {
+                return null;
+            }
+
+            _settingsService?.SaveSettings(await _restUriEnvironment.KleosDownload(site, CancellationToken), "KleosForOutlookLinkDownload");
+            _settingsService?.SaveSettings(await _restUriEnvironment.KleosServerDownload(site, CancellationToken), "KleosForOutlookLinkServerDownload");
+            return version;
+        }
+
         private async Task AutoLogin()
         {
             WkContext context = null;
@@ -151,6 +204,16 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             if (context != null)
             {
                 Complete(context, WebLogin, Username);
+            }
+        }
+
+        private async Task LoginWeb()
+        {
+            WkContext context = null;
+            await RunBusy(async () => context = await _loginService.LoginWeb(false, CancellationToken));
+            if (context != null)
+            {
+                Complete(context, WebLogin, context.UserName);
             }
         }
 

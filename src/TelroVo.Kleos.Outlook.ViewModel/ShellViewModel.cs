@@ -98,6 +98,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         {
             SettingService = settingService;
             CountryCode = settingService?.GetSettings("CountryCode") as string;
+            IsSelectionCountry = !string.IsNullOrEmpty(CountryCode);
             if (!string.IsNullOrEmpty(CountryCode) && EnvironmentVM != null && string.IsNullOrEmpty(EnvironmentVM.CountryCode))
             {
                 EnvironmentVM.SetCountryCode(CountryCode);

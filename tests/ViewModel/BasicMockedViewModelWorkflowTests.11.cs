@@ -13,7 +13,7 @@ using TelroVo.Kleos.Outlook.ViewModel.Events;
 namespace AddIn_Test_Project.Tests.ViewModel
 {
     /// <summary>
-    /// The pages' jobs of issue 16: attachments filed separately, several mails filed, what Menu
+    /// The pages' jobs: attachments filed separately, several mails filed, what Menu
     /// hears while an activity page is open, the template chosen, the next steps, a date question.
     /// </summary>
     public partial class BasicMockedViewModelWorkflowTests

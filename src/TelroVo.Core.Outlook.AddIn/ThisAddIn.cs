@@ -643,15 +643,24 @@ namespace TelroVo.Core.KleosOutlookAddIn
             }
         }
 
+        /// <summary>
+        /// The mail filed once sent is handed to the main window's shell, which shows it as a new mail filed, with
+        /// its menu; the ribbon and the pane read the selection again.
+        /// </summary>
         private void ActionAfterSendMail(MailItemInfo mail)
         {
-            // The sent mail may now show as filed: the ribbon and the pane read it again.
             foreach (var window in _activeWindows)
             {
                 ForgetSelection(window.ExplorerGuid);
             }
 
             _ribbon?.Invalidate();
+            var explorer = FindOutlookExplorer(_explorer);
+            if (mail != null && explorer != null && _shells.TryGetValue(explorer.ExplorerGuid, out var shell))
+            {
+                Log("Filed mail handed to the Kleos shell: " + Describe(mail));
+                shell.NotifyMailItemChanged(mail);
+            }
         }
 
         private List<MAPIFolder> GetListOfSentMailFolders()

@@ -139,6 +139,7 @@ namespace OutlookHost
             Pump();
             Console.WriteLine("  the mail sent has moved on: " + reply.Moved + "; filing callback run: " + filed + "; callbacks waiting: "
                 + ((ThisAddIn)addin).MailInSending.Count + "; mails in Sent Items: " + session.SentItems.Items.Count);
+            ShowShell("the main window's", Shells(addin).First());
 
             Step("Shutdown");
             entryPoint.OnShutdown();

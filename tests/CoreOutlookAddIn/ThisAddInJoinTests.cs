@@ -60,7 +60,8 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         }
 
         /// <summary>
-        /// The item sent can no longer be used: the filing callback saves the copy that Sent Items gets.
+        /// The item sent can no longer be used: the filing callback saves the copy that Sent Items gets, and the
+        /// mail filed is handed to the main window's shell.
         /// </summary>
         [TestMethod]
         public void SendAndFile_TheFilingCallbackRunsOnTheSentItemsCopy()
@@ -72,12 +73,15 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             reply.Recipients.Add("Anna Berg <anna@example.com>");
             reply.Display(false);
             var info = Shells(addin).Last().EnvironmentVM.MailItem;
+            var mainShell = Shells(addin).First();
+            var shown = mainShell.Content;
             string saved = null;
 
             info.MailItemWrappedInfo.SendMail(info, mail =>
             {
                 mail.MailItemWrappedInfo.Save();
                 saved = File.ReadAllText(mail.MailItemWrappedInfo.Path);
+                mail.IsFilled = true;
                 return Task.FromResult(true);
             });
             PumpDispatcher(100);
@@ -85,6 +89,9 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             Assert.IsTrue(reply.Moved);
             StringAssert.Contains(saved, "Subject: RE: Contract draft");
             Assert.AreEqual(0, addin.MailInSending.Count);
+            // The filed mail reaches the main window's shell, whose start page shows a new mail filed on NewMailFiled.
+            Assert.AreNotSame(shown, mainShell.Content);
+            Assert.AreSame(info, ((IViewModel)mainShell.Content).MailItem);
             ((IEntryPoint)addin).OnShutdown();
         }
 

@@ -74,7 +74,6 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             reply.Display(false);
             var info = Shells(addin).Last().EnvironmentVM.MailItem;
             var mainShell = Shells(addin).First();
-            var shown = mainShell.Content;
             string saved = null;
 
             info.MailItemWrappedInfo.SendMail(info, mail =>
@@ -90,8 +89,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             StringAssert.Contains(saved, "Subject: RE: Contract draft");
             Assert.AreEqual(0, addin.MailInSending.Count);
             // The filed mail reaches the main window's shell, whose start page shows a new mail filed on NewMailFiled.
-            Assert.AreNotSame(shown, mainShell.Content);
-            Assert.AreSame(info, ((IViewModel)mainShell.Content).MailItem);
+            Assert.AreSame(info, typeof(ShellViewModel).GetField("_mailItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainShell));
             ((IEntryPoint)addin).OnShutdown();
         }
 

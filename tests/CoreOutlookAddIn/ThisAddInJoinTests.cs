@@ -100,12 +100,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         [TestMethod]
         public void ConvertWordToPdf_WritesThePdfThroughWord()
         {
-            var outlook = Outlook(out var session, out var explorer);
-            var mail = new HostMailItem(outlook, "Anna Berg", "anna@example.com", "Contract draft", "Please see the draft.", true);
-            session.Inbox.HostItems.Add(mail);
-            var addin = Start(outlook);
-            explorer.Select(mail);
-            PumpDispatcher(800);
+            var wrapped = SelectedMail(out var addin, out _);
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             var soffice = Path.Combine(folder, "soffice");
             File.WriteAllText(soffice, "#!/bin/sh\nwhile [ $# -gt 1 ]; do [ \"$1\" = --outdir ] && dir=$2; shift; done\nname=$(basename \"$1\")\ncp \"$1\" \"$dir/${name%.*}.pdf\"\n");
@@ -116,7 +111,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             System.Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + path);
             try
             {
-                Shells(addin).First().EnvironmentVM.MailItem.MailItemWrappedInfo.ConvertWordToPdf(word, Path.Combine(folder, "out.pdf"), "contract.docx");
+                wrapped.ConvertWordToPdf(word, Path.Combine(folder, "out.pdf"), "contract.docx");
             }
             finally
             {
@@ -130,14 +125,9 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         [TestMethod]
         public void NewPreparedEmail_OpensANewMailWithTheBodyAndTheSubject()
         {
-            var outlook = Outlook(out var session, out var explorer);
-            var mail = new HostMailItem(outlook, "Anna Berg", "anna@example.com", "Contract draft", "Please see the draft.", true);
-            session.Inbox.HostItems.Add(mail);
-            var addin = Start(outlook);
-            explorer.Select(mail);
-            PumpDispatcher(800);
+            var wrapped = SelectedMail(out var addin, out var outlook);
 
-            Shells(addin).First().EnvironmentVM.MailItem.MailItemWrappedInfo.NewPreparedEmail("Download it here.", "New version");
+            wrapped.NewPreparedEmail("Download it here.", "New version");
 
             var opened = (HostMailItem)outlook.HostInspectors.Cast<HostInspector>().Single().CurrentItem;
             Assert.AreEqual("New version", opened.Subject);
@@ -192,6 +182,20 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             ((IEntryPoint)addin).Initialize();
             ((IEntryPoint)addin).FinishInitialization();
             return addin;
+        }
+
+        /// <summary>
+        /// The add-in started with a mail selected: that mail as the pages see it.
+        /// </summary>
+        private static MailItemWrappedInfo SelectedMail(out ThisAddIn addin, out HostApplication outlook)
+        {
+            outlook = Outlook(out var session, out var explorer);
+            var mail = new HostMailItem(outlook, "Anna Berg", "anna@example.com", "Contract draft", "Please see the draft.", true);
+            session.Inbox.HostItems.Add(mail);
+            addin = Start(outlook);
+            explorer.Select(mail);
+            PumpDispatcher(800);
+            return Shells(addin).First().EnvironmentVM.MailItem.MailItemWrappedInfo;
         }
 
         private static IEnumerable<ShellViewModel> Shells(ThisAddIn addin)

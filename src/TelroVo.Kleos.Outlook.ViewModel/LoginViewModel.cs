@@ -185,7 +185,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 return null;
             }
 
-            var site = new WkContext { UserName = username, Site = Lawfirm?.Trim() + "." + (_settingsService?.GetSettings("CountryCode") as string), ClientType = ClientType.OutlookDesktop };
+            var site = AuthenticationHelper.UserContext(username, Lawfirm?.Trim(), _settingsService?.GetSettings("CountryCode") as string);
             var version = await _restUriEnvironment.KleosVersion(site, CancellationToken);
             if (!Version.TryParse(version, out var serverVersion) || serverVersion <= typeof(LoginViewModel).Assembly.GetName().Version)
             {

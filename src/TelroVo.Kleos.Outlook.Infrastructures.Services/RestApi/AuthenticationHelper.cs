@@ -103,6 +103,14 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         }
 
         /// <summary>
+        /// The user of the law firm in the given country (site "firm.cc"), as the desktop add-in signs in.
+        /// </summary>
+        public static WkContext UserContext(string username, string lawfirm, string countryCode)
+        {
+            return new WkContext { UserName = username, Site = lawfirm + "." + countryCode, ClientType = ClientType.OutlookDesktop };
+        }
+
+        /// <summary>
         /// The key the user's token is kept under.
         /// </summary>
         public static string TokenKey(WkContext user)

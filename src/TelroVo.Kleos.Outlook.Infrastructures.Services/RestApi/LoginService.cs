@@ -42,12 +42,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// </summary>
         public async Task<WkContext> LoginUser(string username, string password, string lawfirm, CancellationToken cancellationToken)
         {
-            WkContext context = new WkContext
-            {
-                UserName = username,
-                Site = lawfirm + "." + (_settingsService.GetSettings(CountryCodeSetting) as string),
-                ClientType = ClientType.OutlookDesktop
-            };
+            WkContext context = AuthenticationHelper.UserContext(username, lawfirm, _settingsService.GetSettings(CountryCodeSetting) as string);
             string key = AuthenticationHelper.TokenKey(context);
             TokenInfoResult token = _tokenDataStore.GetToken<TokenInfoResult>(key);
             if (!AuthenticationHelper.IsValid(token))

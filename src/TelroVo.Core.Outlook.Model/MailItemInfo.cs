@@ -184,7 +184,7 @@ namespace TelroVo.Core.Outlook.Model
         public int CaseID { get; set; }
         public int FolderID { get; set; }
         public int DocumentId { get; set; }
-        public MailFormat MailFormat { get; set; }
+        public MailFormat MailFormat { get; set; } = MailFormat.Msg;
         public MailStoreMode MailStoreMode { get; set; }
         public bool IsFilled { get; set; }
         public bool IsDraft { get; set; }

@@ -9,7 +9,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 {
     /// <summary>
     /// The start page: it chooses the page a mail begins on (the tutorial on the first run, the
-    /// sign-in, the check of the permission, the new mail or the filing) and shows it.
+    /// choice of the country before the first sign-in, the sign-in, the check of the permission,
+    /// the new mail or the filing) and shows it.
     /// </summary>
     public class ChoiceScenarioViewModel : PageViewModelBase, IChoiceScenarioViewModel
     {
@@ -70,6 +71,12 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
 
             var userInfo = EnvironmentVM?.GetUserInfo();
+            if (userInfo == null && string.IsNullOrEmpty(_settingsService?.GetSettings("CountryCode") as string))
+            {
+                NavigateTo<ISelectionCountryViewModel>();
+                return;
+            }
+
             if (userInfo == null)
             {
                 NavigateTo<ILoginViewModel>();

@@ -327,6 +327,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
             NavigateTo<IMenuViewModel>(NavigationMode.Overwrite, new Dictionary<string, object>
             {
+                { nameof(MailItem), MultipleMailItemSelected?.FirstOrDefault() ?? MailItem },
                 { "EnableFollowUpButton", true },
                 { "IsAutomaticallyNextStep", MailItem?.AdditionalInfo?.ShowAdditionalSteps == true || _settingsService?.GetSettings(NewMailViewModel.ShowAdditionalStepsKey) is bool show && show },
                 { nameof(MultipleMailItemSelected), MultipleMailItemSelected }

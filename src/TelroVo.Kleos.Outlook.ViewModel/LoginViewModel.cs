@@ -115,14 +115,13 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             return base.OnLoaded();
         }
 
+        /// <summary>
+        /// Whether a token is kept for the user of the persisted sign-in, however they signed in.
+        /// </summary>
         private bool HasKeptToken()
         {
-            var countryCode = _settingsService?.GetSettings("CountryCode") as string;
-            if (_tokenDataStore == null || string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(Lawfirm) || string.IsNullOrEmpty(countryCode))
-            {
-                return false;
-            }
-            return _tokenDataStore.ContainKey(Username + "@" + Lawfirm + "." + countryCode);
+            var user = _statePersister?.Load<LoginPersisterState>(EnviromentViewModel.UserInfoKey)?.User;
+            return user != null && _tokenDataStore != null && _tokenDataStore.ContainKey(EnviromentViewModel.TokenKey(user));
         }
 
         private async Task Login()
@@ -175,8 +174,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         /// <summary>
         /// Reads the firm's configuration for the user's site (the law firm in the chosen country):
-        /// when the add-in it offers is newer than this one, and the user was not told of its link
-        /// yet, keeps its download links and gives its version; else null.
+        /// when the add-in it offers is newer than this one, with a download link the user was not
+        /// told of yet, keeps its download links and gives its version; else null.
         /// </summary>
         private async Task<string> NewVersion(string username)
         {
@@ -193,7 +192,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
 
             var link = await _restUriEnvironment.KleosDownload(site, CancellationToken);
-            if (Equals(_settingsService?.GetSettings("KleosForOutlookLinkDownload"), link))
+            if (string.IsNullOrEmpty(link) || Equals(_settingsService?.GetSettings("KleosForOutlookLinkDownload"), link))
             {
                 return null;
             }

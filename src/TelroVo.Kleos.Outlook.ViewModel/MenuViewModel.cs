@@ -91,7 +91,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
-        /// Whether the further steps open by themselves once the mail is filed.
+        /// Whether the further steps open by themselves once the mail is filed, as they do for a
+        /// mail written with them asked for.
         /// </summary>
         public bool IsAutomaticallyNextStep
         {
@@ -208,7 +209,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 }
                 EnableFollowUpButtonFinal = followUpAllowed;
 
-                if (IsAutomaticallyNextStep)
+                if (IsAutomaticallyNextStep || MailItem?.AdditionalInfo?.ShowAdditionalSteps == true)
                 {
                     OpenNextSteps();
                 }

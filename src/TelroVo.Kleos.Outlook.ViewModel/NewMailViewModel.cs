@@ -37,6 +37,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         private DispatcherTimer _attachmentsTimer;
         private bool _awaitingCase;
         private bool _awaitingFolder;
+        private bool _awaitingTemplate;
         private AttachmentViewModel[] _allAttachments = new AttachmentViewModel[0];
         private CaseInfo _selectedCase;
         private FolderInfo _selectedFolder;
@@ -88,7 +89,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             OpenFoldersScenarionCommand = new DelegateCommand(() => OpenFolders(false));
             FilterFoldersCommand = new DelegateCommand(() => OpenFolders(true));
             ShowChipFolderCommand = new DelegateCommand(() => VisibilityChipFolder = !VisibilityChipFolder);
-            MailPatternCommand = new DelegateCommand(() => NavigateTo<IMailPatternViewModel>(NavigationMode.Push));
+            MailPatternCommand = new DelegateCommand(() =>
+            {
+                _awaitingTemplate = true;
+                NavigateTo<IMailPatternViewModel>(NavigationMode.Push);
+            });
             FileAsDraftCommand = new DelegateCommand(() => RunAsync(() => RunBusy(FileAsDraft)));
             SendAndFileCommand = new DelegateCommand(() => RunAsync(() => RunBusy(SendAndFile)));
             AttachCommand = new DelegateCommand<AttachmentViewModel>(attachment => RunAsync(() => StarDownload(attachment, true, false, false)));
@@ -768,7 +773,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         private void OnTemplateSelected(TemplateInfo template)
         {
-            if (!WatchSelectedTemplate || template == null)
+            if (!_awaitingTemplate || !WatchSelectedTemplate || template == null)
             {
                 return;
             }
@@ -782,16 +787,18 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
-        /// Writes the mail compiled from the template into this mail: its recipients, subject on
-        /// one line, text and attachments.
+        /// Writes the mail compiled from the template this page asked for into this mail: its
+        /// recipients, subject on one line, text and attachments.
         /// </summary>
         private void OnBuildCompleted(BuildCompletedEventArgs args)
         {
             var compiled = args?.MailItemInfo?.MailItemInfo;
-            if (compiled == null || MailItem == null)
+            if (!_awaitingTemplate || compiled == null || MailItem == null)
             {
                 return;
             }
+
+            _awaitingTemplate = false;
 
             foreach (var recipient in compiled.TO ?? new List<RecipientInfo>())
             {

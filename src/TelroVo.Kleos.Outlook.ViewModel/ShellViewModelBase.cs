@@ -149,14 +149,16 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
-        /// Several mails are selected together in the shell's window: the pages hear of them; when the page
-        /// shown does not move on by itself, the courtesy page leads them on to their filing.
+        /// Several mails are selected together in the shell's window, so no single mail is current: the pages
+        /// hear of them; when the page shown does not move on by itself and the user may file, the courtesy
+        /// page leads them on to their filing.
         /// </summary>
         public void NotifyMultipleMailItemSelected(MailItemInfo[] mailItemsInfo)
         {
+            UpdateMail(null);
             var shown = Content;
             MessageBroker?.Publish<MultipleMailItemSelectedEvent, MailItemInfo[]>(mailItemsInfo);
-            if (ReferenceEquals(shown, Content))
+            if (ReferenceEquals(shown, Content) && CanFile)
             {
                 Navigate<ICourtesyViewModel>(NavigationMode.Overwrite, new Dictionary<string, object> { { nameof(CourtesyViewModel.MultipleMailItemSelected), mailItemsInfo } });
             }
@@ -171,10 +173,16 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
-        /// Shows the page telling why the selection cannot be worked on.
+        /// Shows the page telling why the selection cannot be worked on, to a user who may file; else the
+        /// page shown (the tutorial, the sign-in, the check of the permission) stays.
         /// </summary>
         public void NavigateToCourtesyView(CourtesyStatus? status = null)
         {
+            if (!CanFile)
+            {
+                return;
+            }
+
             Navigate<ICourtesyViewModel>(NavigationMode.Overwrite, new Dictionary<string, object>
             {
                 { nameof(IViewModel.MailItem), CurrentMail },
@@ -194,6 +202,14 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 notifier.PropertyChanged -= OnEnvironmentChanged;
             }
+        }
+
+        /// <summary>
+        /// Whether a user is signed in with the permission for documents.
+        /// </summary>
+        private bool CanFile
+        {
+            get { return EnvironmentVM?.GetUserInfo()?.HasAuthorizionForDocuments == true; }
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace OutlookHost
             {
                 filed = true;
                 Console.WriteLine("  filing callback ran for " + Describe(mail));
-                mail.MailItemWrappedInfo.Save();
+                mail.MailItemWrappedInfo.Save(mail.MailFormat, mail.IsDraft);
                 Console.WriteLine("  it saved the mail to upload, from Sent Items' copy " + session.SentItems.HostItems.Last().EntryID + ": "
                     + string.Join(" | ", File.ReadAllLines(mail.MailItemWrappedInfo.Path).Take(2)));
                 return Task.FromResult(true);

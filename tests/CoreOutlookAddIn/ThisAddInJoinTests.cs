@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Microsoft.Office.Interop.Outlook;
@@ -15,6 +16,7 @@ using OutlookHost;
 using TelroVo.Core.KleosOutlookAddIn;
 using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Infrastractures;
+using TelroVo.Kleos.Outlook.Infrastructures.Services;
 using TelroVo.Kleos.Outlook.ViewModel;
 using Unity;
 
@@ -136,8 +138,9 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         }
 
         /// <summary>
-        /// No mail shows Courtesy; several mails with a draft among them show Courtesy telling that drafts can't
-        /// be filed; several mails go on through Courtesy to the case search with the mails to file.
+        /// Signed out, the page shown stays and several mails leave no current mail. Signed in with the permission
+        /// for documents, no mail shows Courtesy; several mails with a draft among them show Courtesy telling that
+        /// drafts can't be filed; several mails go on through Courtesy to the case search with the mails to file.
         /// </summary>
         [TestMethod]
         public void Selection_OfNoMailOrOfSeveral_ShowsCourtesyOrLeadsToTheCaseSearch()
@@ -150,18 +153,61 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var addin = Start(outlook);
             var shell = Shells(addin).Single();
 
+            explorer.Select(first);
+            PumpDispatcher(800);
+            var shown = shell.Content;
             explorer.Select();
             PumpDispatcher(800);
-            Assert.AreEqual(CourtesyStatus.WaitingForInformation, ((CourtesyViewModel)shell.Content).Status);
-
-            explorer.Select(first, draft);
-            PumpDispatcher(800);
-            Assert.AreEqual(CourtesyStatus.DRAFT_MAIL, ((CourtesyViewModel)shell.Content).Status);
-
             explorer.Select(first, second);
             PumpDispatcher(800);
-            Assert.AreEqual(2, ((SearchCasesViewModel)shell.Content).MultipleMailItemSelected.Length);
-            ((IEntryPoint)addin).OnShutdown();
+            Assert.AreSame(shown, shell.Content);
+            Assert.IsNull(shell.EnvironmentVM.MailItem);
+
+            SignIn(shell);
+            try
+            {
+                explorer.Select(first, draft);
+                PumpDispatcher(800);
+                Assert.AreEqual(CourtesyStatus.DRAFT_MAIL, ((CourtesyViewModel)shell.Content).Status);
+
+                explorer.Select();
+                PumpDispatcher(800);
+                Assert.AreEqual(CourtesyStatus.WaitingForInformation, ((CourtesyViewModel)shell.Content).Status);
+
+                explorer.Select(first, second);
+                PumpDispatcher(800);
+                Assert.AreEqual(2, ((SearchCasesViewModel)shell.Content).MultipleMailItemSelected.Length);
+            }
+            finally
+            {
+                shell.EnvironmentVM.ResetUserInfo();
+                ((IEntryPoint)addin).OnShutdown();
+            }
+        }
+
+        /// <summary>
+        /// A mail filed is saved as Outlook's message, headers and attachments with it; with the call cancelled, the
+        /// upload goes no further.
+        /// </summary>
+        [TestMethod]
+        public void StoreMailMessage_SavesTheMailAsAnOutlookMessage()
+        {
+            var wrapped = SelectedMail(out var addin, out _);
+            var shell = Shells(addin).First();
+            SignIn(shell);
+            try
+            {
+                var filing = ((IUnityContainer)Field(addin, "_container")).Resolve<IMailService>().StoreMailMessage(shell.EnvironmentVM.MailItem, new CancellationToken(true));
+                Assert.ThrowsException<AggregateException>(() => filing.Wait());
+            }
+            finally
+            {
+                shell.EnvironmentVM.ResetUserInfo();
+                ((IEntryPoint)addin).OnShutdown();
+            }
+
+            StringAssert.EndsWith(wrapped.Path, ".msg");
+            StringAssert.Contains(File.ReadAllText(wrapped.Path), "Subject: Contract draft");
         }
 
         private static HostApplication Outlook(out HostNameSpace session, out HostExplorer explorer)
@@ -196,6 +242,18 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             explorer.Select(mail);
             PumpDispatcher(800);
             return Shells(addin).First().EnvironmentVM.MailItem.MailItemWrappedInfo;
+        }
+
+        /// <summary>
+        /// A user signed in with the permission for documents, as the sign-in and its check leave them.
+        /// </summary>
+        private static void SignIn(ShellViewModel shell)
+        {
+            shell.EnvironmentVM.SetUserInfo(new LoginPersisterState
+            {
+                User = new WkContext { UserName = "tester", Site = "firm.it" },
+                HasAuthorizionForDocuments = true
+            });
         }
 
         private static IEnumerable<ShellViewModel> Shells(ThisAddIn addin)

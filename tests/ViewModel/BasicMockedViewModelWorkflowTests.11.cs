@@ -74,6 +74,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 CollectionAssert.AreEquivalent(mails, mocks.Mail.StoredMails);
                 Assert.IsTrue(mails.All(x => x.CaseID == 2));
                 Assert.IsTrue(mocks.Navigation.Navigations.Any(x => x.Contains(nameof(IMenuViewModel))));
+                Assert.AreSame(mails[0], mocks.Navigation.Parameters[nameof(IMenuViewModel)][nameof(IViewModel.MailItem)]);
             });
         }
 

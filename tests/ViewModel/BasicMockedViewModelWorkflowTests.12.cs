@@ -112,7 +112,8 @@ namespace AddIn_Test_Project.Tests.ViewModel
             public Task<string> AuthenticationBaseUri(WkContext context, CancellationToken cancellationToken) => Task.FromResult("https://auth.example/");
             public Task<string> RestBaseUri(WkContext context, CancellationToken cancellationToken) => Task.FromResult("https://rest.example/API");
             public Task<string> KleosVersion(WkContext context, CancellationToken cancellationToken) => Task.FromResult(context.Site == "firm.it" ? "99.0" : null);
-            public Task<string> KleosDownload(WkContext context, CancellationToken cancellationToken) => Task.FromResult("https://download.example/client");
+            public string Link { get; set; } = "https://download.example/client";
+            public Task<string> KleosDownload(WkContext context, CancellationToken cancellationToken) => Task.FromResult(Link);
             public Task<string> KleosServerDownload(WkContext context, CancellationToken cancellationToken) => Task.FromResult("https://download.example/server");
             public Task RefreshUri(WkContext context, CancellationToken cancellationToken) => Task.CompletedTask;
             public Task<string> OfficeAddin(WkContext context, CancellationToken cancellationToken) => Task.FromResult("https://office.example");

@@ -64,6 +64,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 Assert.IsTrue(viewModel.Attachments.Any());
 
                 var template = Samples.TemplateInfo(9, "Generated Template");
+                viewModel.MailPatternCommand.Execute();
                 mocks.Broker.Publish<SelectedTemplateEvent, TemplateInfo>(template);
                 Assert.AreSame(template, viewModel.SelectedTemplate);
                 // Picking a template must also navigate to the mail wizard, not only set

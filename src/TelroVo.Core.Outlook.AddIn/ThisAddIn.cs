@@ -501,13 +501,15 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private async Task<MailItemInfo> ToMailItemInfo(MailItem mail)
         {
             var body = mail.Body;
+            var parentEntryId = await GetParentEntryId();
             var info = new MailItemInfo(WrapMail(mail))
             {
                 Subject = mail.Subject,
                 Body = body,
                 BodyHtml = mail.HTMLBody,
                 EntryId = mail.EntryID,
-                ParentEntryId = await GetParentEntryId(),
+                ParentEntryId = parentEntryId,
+                BoxType = GetListOfSentMailFolders().Any(f => f.EntryID == parentEntryId) ? FolderType.Sent : FolderType.Inbox,
                 ThreadID = new MailHelper(mail).GetThreadID(),
                 IsNewMail = !mail.Sent,
                 IsDraft = !mail.Sent,

@@ -192,10 +192,17 @@ namespace TelroVo.Core.Outlook.Model
         public DateTime MailDate { get; set; }
 
         /// <summary>
-        /// The id under which the server knows this mail; made once per mail.
+        /// The id under which the server knows this mail: that of its Outlook item, which stays the same for it;
+        /// for a mail with no Outlook item, one made once.
         /// </summary>
         public string GetUniqueID()
         {
+            var entryId = _wrapped?.GetEntryId();
+            if (!string.IsNullOrEmpty(entryId))
+            {
+                return entryId;
+            }
+
             if (string.IsNullOrEmpty(_uniqueId))
             {
                 _uniqueId = Guid.NewGuid().ToString("N");

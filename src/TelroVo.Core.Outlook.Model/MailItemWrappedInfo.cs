@@ -203,6 +203,14 @@ namespace TelroVo.Core.Outlook.Model
         }
 
         /// <summary>
+        /// The id Outlook keeps for the mail's item.
+        /// </summary>
+        public string GetEntryId()
+        {
+            return _readProperty("EntryID") as string;
+        }
+
+        /// <summary>
         /// Sends the mail; onMailSent runs once it has gone. A failure goes to the send-error callback.
         /// </summary>
         public Task SendMail(MailItemInfo mailItem, Func<MailItemInfo, Task<bool>> onMailSent)

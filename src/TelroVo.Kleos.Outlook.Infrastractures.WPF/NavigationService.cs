@@ -45,7 +45,8 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
         /// Shows a new view model of type T. A parameter that is a dictionary sets the view model's properties of
         /// the same names; any other parameter goes to its constructor.
         /// Push keeps the page shown in the history; Default does the same unless the new page is of the same type,
-        /// which then replaces it; New and Overwrite start a new history; DoNotNavigate changes nothing.
+        /// which then replaces it; New and Overwrite start a new history, disposing the page shown and the pages
+        /// of the history; DoNotNavigate changes nothing.
         /// Other modes only show the view model. The data of the new view model is loaded for New, Push, Default
         /// and Overwrite.
         /// </summary>
@@ -77,7 +78,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                     break;
                 case NavigationMode.New:
                 case NavigationMode.Overwrite:
-                    _history.Clear();
+                    DropAll();
                     break;
                 default:
                     loadData = false;
@@ -145,6 +146,18 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
             }
 
             return viewModel;
+        }
+
+        /// <summary>
+        /// The page shown and its history are left for good: they are disposed.
+        /// </summary>
+        private void DropAll()
+        {
+            (Current as IDisposable)?.Dispose();
+            while (_history.Count > 0)
+            {
+                (_history.Pop() as IDisposable)?.Dispose();
+            }
         }
 
         private void KeepCurrent()

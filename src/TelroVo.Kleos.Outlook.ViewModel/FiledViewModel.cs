@@ -283,7 +283,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         /// <summary>
         /// Files the mail (or each of the mails selected together) into the case and folder of the
-        /// box; filed separately, each attachment chosen becomes a document with its description.
+        /// box; filed separately, the mail takes its row's description, and each attachment chosen becomes a
+        /// document with its own.
         /// </summary>
         private async Task Save()
         {
@@ -296,6 +297,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             var mainRow = box.Children.OfType<FolderViewModel>().FirstOrDefault();
             var folderId = mainRow?.ID ?? box.FolderID;
             var folder = mainRow?.Dto ?? box.FolderDTO;
+            var description = ImportAsDetached ? mainRow?.Description : Description;
 
             await RunBusy(async () =>
             {
@@ -303,13 +305,13 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 {
                     foreach (var mail in MultipleMailItemSelected)
                     {
-                        Prepare(mail, box, folderId, folder, Description);
+                        Prepare(mail, box, folderId, folder, description);
                         mail.DocumentId = await _mailService.StoreMailMessage(mail, CancellationToken);
                     }
                     return;
                 }
 
-                Prepare(MailItem, box, folderId, folder, Description);
+                Prepare(MailItem, box, folderId, folder, description);
                 MailItem.DocumentId = await _mailService.StoreMailMessage(MailItem, CancellationToken);
                 if (ImportAsDetached)
                 {

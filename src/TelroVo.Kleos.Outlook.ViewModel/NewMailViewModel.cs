@@ -936,7 +936,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
-        /// Sends the mail; once it has gone, it is filed as a document of the case.
+        /// Sends the mail; once it has gone, it is filed, as Outlook's message, as a document of the case.
         /// </summary>
         private async Task SendAndFile()
         {
@@ -948,6 +948,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
             PrepareFiling(mail);
             mail.IsDraft = false;
+            mail.MailFormat = MailFormat.Msg;
             mail.MailStoreMode = mail.DocumentId > 0 ? MailStoreMode.MailFile : MailStoreMode.Document;
 
             var wrapped = mail.MailItemWrappedInfo;

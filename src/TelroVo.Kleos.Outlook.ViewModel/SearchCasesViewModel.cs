@@ -180,7 +180,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             try
             {
                 ImportPendingDocuments();
-                IsNewMail = !(MultipleMailItemSelected?.Length > 0) && (MailItem?.IsNewMail ?? false);
+                IsNewMail = !(MultipleMailItemSelected?.Length > 0) && MailItem?.IsNewMail == true && !MailItem.IsFilled;
                 CanGoBackNavigation = NavigationService?.CanGoBack ?? false;
                 Header = IsNewMail
                     ? Localize("SearchCases_HeaderNewMail", "Choose the case of the new mail")

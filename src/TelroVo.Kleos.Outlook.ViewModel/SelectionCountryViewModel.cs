@@ -74,7 +74,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
             _selectedCountry = _settingsService?.GetSettings("CountryCode") as string;
             OnPropertyChanged(nameof(SelectedCountry));
-            MessageBroker?.Publish<ChoiceCountryEvent, ChoiceCountryEventArgs>(new ChoiceCountryEventArgs { Visibility = false, CountryCode = _selectedCountry });
+            MessageBroker?.Publish<ChoiceCountryEvent, ChoiceCountryEventArgs>(new ChoiceCountryEventArgs { Visibility = !string.IsNullOrEmpty(_selectedCountry), CountryCode = _selectedCountry });
             return base.OnDataLoaded();
         }
 

@@ -155,7 +155,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         /// </summary>
         public void NotifyMultipleMailItemSelected(MailItemInfo[] mailItemsInfo)
         {
-            UpdateMail(null);
+            ForgetMail();
             var shown = Content;
             MessageBroker?.Publish<MultipleMailItemSelectedEvent, MailItemInfo[]>(mailItemsInfo);
             if (ReferenceEquals(shown, Content) && CanFile)
@@ -173,11 +173,13 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
-        /// Shows the page telling why the selection cannot be worked on, to a user who may file; else the
-        /// page shown (the tutorial, the sign-in, the check of the permission) stays.
+        /// No single mail is selected: none is current any more. The page telling why the selection cannot be
+        /// worked on is shown to a user who may file; else the page shown (the tutorial, the sign-in, the check
+        /// of the permission) stays.
         /// </summary>
         public void NavigateToCourtesyView(CourtesyStatus? status = null)
         {
+            ForgetMail();
             if (!CanFile)
             {
                 return;
@@ -218,6 +220,18 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         protected abstract MailItemInfo CurrentMail { get; }
 
         protected abstract void UpdateMail(MailItemInfo mailItem);
+
+        /// <summary>
+        /// No single mail is current: neither the shell nor the page shown keeps one.
+        /// </summary>
+        private void ForgetMail()
+        {
+            UpdateMail(null);
+            if (Content != null)
+            {
+                Content.MailItem = null;
+            }
+        }
 
         protected void AddSubscription(IDisposable subscription)
         {

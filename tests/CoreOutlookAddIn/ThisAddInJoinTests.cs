@@ -138,9 +138,10 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         }
 
         /// <summary>
-        /// Signed out, the page shown stays and several mails leave no current mail. Signed in with the permission
-        /// for documents, no mail shows Courtesy; several mails with a draft among them show Courtesy telling that
-        /// drafts can't be filed; several mails go on through Courtesy to the case search with the mails to file.
+        /// No mail or several mails leave no current mail, in the shell or on the page. Signed out, the page shown
+        /// stays. Signed in with the permission for documents, no mail shows Courtesy; several mails with a draft
+        /// among them show Courtesy telling that drafts can't be filed; several mails go on through Courtesy to the
+        /// case search with the mails to file.
         /// </summary>
         [TestMethod]
         public void Selection_OfNoMailOrOfSeveral_ShowsCourtesyOrLeadsToTheCaseSearch()
@@ -162,13 +163,17 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             PumpDispatcher(800);
             Assert.AreSame(shown, shell.Content);
             Assert.IsNull(shell.EnvironmentVM.MailItem);
+            Assert.IsNull(shell.Content?.MailItem, "The page shown keeps no earlier mail.");
 
             SignIn(shell);
             try
             {
+                explorer.Select(first);
+                PumpDispatcher(800);
                 explorer.Select(first, draft);
                 PumpDispatcher(800);
                 Assert.AreEqual(CourtesyStatus.DRAFT_MAIL, ((CourtesyViewModel)shell.Content).Status);
+                Assert.IsNull(shell.Content.MailItem);
 
                 explorer.Select();
                 PumpDispatcher(800);
@@ -177,10 +182,45 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
                 explorer.Select(first, second);
                 PumpDispatcher(800);
                 Assert.AreEqual(2, ((SearchCasesViewModel)shell.Content).MultipleMailItemSelected.Length);
+                Assert.IsNull(shell.Content.MailItem);
             }
             finally
             {
                 shell.EnvironmentVM.ResetUserInfo();
+                ((IEntryPoint)addin).OnShutdown();
+            }
+        }
+
+        /// <summary>
+        /// A mail selected in Sent Items is a sent mail, and its id is its Outlook item's whenever it is selected.
+        /// </summary>
+        [TestMethod]
+        public void Selection_InSentItems_IsASentMailWithTheIdOfItsItem()
+        {
+            var session = new HostNameSpace(new HostRecipient("Office", "office@example.com", OlMailRecipientType.olTo));
+            var explorer = new HostExplorer(session.SentItems);
+            var outlook = new HostApplication(session, explorer);
+            var sent = new HostMailItem(outlook, "Office", "office@example.com", "Contract sent", "Here it is.", true);
+            var other = new HostMailItem(outlook, "Office", "office@example.com", "Hearing", "On 3 May.", true);
+            session.SentItems.HostItems.Add(sent);
+            var addin = Start(outlook);
+            var environment = Shells(addin).Single().EnvironmentVM;
+            try
+            {
+                explorer.Select(sent);
+                PumpDispatcher(800);
+                var first = environment.MailItem;
+                explorer.Select(other);
+                PumpDispatcher(800);
+                explorer.Select(sent);
+                PumpDispatcher(800);
+
+                Assert.AreEqual(FolderType.Sent, first.BoxType);
+                Assert.AreNotSame(first, environment.MailItem);
+                Assert.AreEqual(first.GetUniqueID(), environment.MailItem.GetUniqueID());
+            }
+            finally
+            {
                 ((IEntryPoint)addin).OnShutdown();
             }
         }

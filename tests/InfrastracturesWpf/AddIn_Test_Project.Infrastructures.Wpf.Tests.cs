@@ -200,6 +200,29 @@ namespace AddIn_Test_Project.Tests.InfrastracturesWpf
             service.GetType().GetMethod("Clear").Invoke(service, new object[0]);
         }
 
+        /// <summary>
+        /// New and Overwrite leave the page shown and its history for good: they are disposed.
+        /// </summary>
+        [TestMethod]
+        public void NavigationService_Overwrite_DisposesThePageShownAndItsHistory()
+        {
+            var service = CreateNavigationService();
+            var frame = new FakeFrame();
+            service.GetType().GetMethod("Initialize").Invoke(service, new object[] { frame });
+            var navigate = GetNavigationMethod("NavigateToViewModel", 2, 2)
+                .MakeGenericMethod(typeof(FakeViewModel), typeof(Dictionary<string, object>));
+            navigate.Invoke(service, new object[] { null, NavigationMode.Push });
+            var first = (FakeViewModel)frame.Content;
+            navigate.Invoke(service, new object[] { null, NavigationMode.Push });
+            var second = (FakeViewModel)frame.Content;
+            Assert.IsFalse(first.Disposed);
+
+            navigate.Invoke(service, new object[] { null, NavigationMode.Overwrite });
+            Assert.IsTrue(first.Disposed);
+            Assert.IsTrue(second.Disposed);
+            Assert.IsFalse(((FakeViewModel)frame.Content).Disposed);
+        }
+
         [TestMethod]
         public void NavigationService_GetSideShellViewModel_UsesChildContainerAndCultureOverride()
         {

@@ -184,6 +184,8 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                     return GetRecipients(OlMailRecipientType.olBCC);
                 case "Attachments":
                     return GetAttachments();
+                case "EntryID":
+                    return _mail.EntryID;
                 default:
                     return null;
             }

@@ -47,6 +47,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private readonly Dictionary<Guid, string[]> _lastSelectedMailEntryIds = new Dictionary<Guid, string[]>();
         private readonly Dictionary<Guid, IShellViewModel> _shells = new Dictionary<Guid, IShellViewModel>();
         private readonly List<Items> _sentItems = new List<Items>();
+        private readonly List<string> _sentFolderIds = new List<string>();
         private DispatcherTimer _timer;
         private bool? _forceDefaultSendingAccount;
         private Dispatcher _dispatcher;
@@ -123,6 +124,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 var items = folder.Items;
                 items.ItemAdd += _sentItems_ItemAdd;
                 _sentItems.Add(items);
+                _sentFolderIds.Add(folder.EntryID);
             }
         }
 
@@ -226,6 +228,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             }
 
             _sentItems.Clear();
+            _sentFolderIds.Clear();
 
             foreach (var window in _activeWindows.ToArray())
             {
@@ -509,7 +512,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 BodyHtml = mail.HTMLBody,
                 EntryId = mail.EntryID,
                 ParentEntryId = parentEntryId,
-                BoxType = GetListOfSentMailFolders().Any(f => f.EntryID == parentEntryId) ? FolderType.Sent : FolderType.Inbox,
+                BoxType = _sentFolderIds.Contains(parentEntryId) ? FolderType.Sent : FolderType.Inbox,
                 ThreadID = new MailHelper(mail).GetThreadID(),
                 IsNewMail = !mail.Sent,
                 IsDraft = !mail.Sent,

@@ -9,7 +9,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
     /// One Outlook main window with its task pane. A selection change asks the ribbon to show or hide the
     /// Kleos group again; the window's closing is passed on through Close.
     /// </summary>
-    internal class OutlookExplorer : IDisposable
+    internal sealed class OutlookExplorer : IDisposable
     {
         private Explorer _window;
         private CancellationTokenSource _cancToken;

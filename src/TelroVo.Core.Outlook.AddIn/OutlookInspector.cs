@@ -17,7 +17,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
         private MailItem _mail;
         private AppointmentItem _appointment;
         private ContactItem _contact;
-        private ContactItem _task;
+        private TaskItem _task;
         private MailHelper _helper;
         private readonly MailItem _currentMail;
 
@@ -34,6 +34,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             _mail = item as MailItem;
             _appointment = item as AppointmentItem;
             _contact = item as ContactItem;
+            _task = item as TaskItem;
             _currentMail = _mail;
             _helper = new MailHelper(_mail);
 

@@ -1,4 +1,4 @@
-// Stands in for the Outlook item types (MailItem, AppointmentItem, ContactItem), recipients, attachments, user
+// Stands in for the Outlook item types (MailItem, AppointmentItem, ContactItem, TaskItem), recipients, attachments, user
 // properties and the item parts the add-in names, from the Outlook primary interop assembly (Microsoft.Office.Interop.Outlook).
 using System;
 
@@ -62,6 +62,14 @@ namespace Microsoft.Office.Interop.Outlook
     }
 
     public interface ContactItem : _ContactItem
+    {
+    }
+
+    public interface _TaskItem
+    {
+    }
+
+    public interface TaskItem : _TaskItem
     {
     }
 

@@ -71,8 +71,8 @@ namespace AddIn_Test_Project.Tests.Commons
         [TestMethod]
         public void IsEmail_PathWithSpacesAndUnicode_ReturnsTrue()
         {
-            Assert.IsTrue(FileUtility.IsEmail("C:\\My Documents\\Posta\\\\u00e8\\u00e9.msg"));
-            Assert.IsTrue(FileUtility.IsEmail("C:\\folder\\\\u4e2d\\u6587 file.eml"));
+            Assert.IsTrue(FileUtility.IsEmail("C:\\My Documents\\Posta\\\u00e8\u00e9.msg"));
+            Assert.IsTrue(FileUtility.IsEmail("C:\\folder\\\u4e2d\u6587 file.eml"));
         }
 
         [TestMethod]

@@ -67,7 +67,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // For a top-level type IsPublic is false exactly when it is declared internal.
             Assert.IsFalse(_outlookExplorerType.IsPublic, "OutlookExplorer should not be public (it is declared internal).");
             Assert.IsFalse(_outlookExplorerType.IsAbstract);
-            Assert.IsFalse(_outlookExplorerType.IsSealed);
+            Assert.IsTrue(_outlookExplorerType.IsSealed);
         }
 
         [TestMethod]

@@ -222,7 +222,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             Assert.AreEqual("MailItem", mail.FieldType.Name);
             Assert.AreEqual("AppointmentItem", appt.FieldType.Name);
             Assert.AreEqual("ContactItem", contact.FieldType.Name);
-            Assert.AreEqual("ContactItem", task.FieldType.Name);
+            Assert.AreEqual("TaskItem", task.FieldType.Name);
             Assert.AreEqual(_mailHelperType, helper.FieldType);
             Assert.AreEqual("MailItem", currentMail.FieldType.Name);
             // IsInitOnly is how reflection reports the C# readonly modifier.

@@ -115,14 +115,19 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         }
 
         [TestMethod]
-        [TestCategory("Windows")]
         public void ThisAddIn_HasFullTrustPermissionSetAttribute()
         {
-            var attrs = _thisAddInType.GetCustomAttributes(inherit: false);
-            var permissionAttr = attrs.FirstOrDefault(a => a.GetType().FullName ==
-                "System.Security.Permissions.PermissionSetAttribute");
-            Assert.IsNotNull(permissionAttr,
-                "ThisAddIn should declare a FullTrust PermissionSet.");
+            // A declarative security attribute is kept in the metadata's DeclSecurity table, not among the
+            // custom attributes that reflection returns, so it is read from the add-in's file.
+            using (var peReader = new System.Reflection.PortableExecutable.PEReader(File.OpenRead(_thisAddInType.Assembly.Location)))
+            {
+                var metadata = System.Reflection.Metadata.PEReaderExtensions.GetMetadataReader(peReader);
+                var typeHandle = (System.Reflection.Metadata.TypeDefinitionHandle)System.Reflection.Metadata.Ecma335.MetadataTokens.EntityHandle(_thisAddInType.MetadataToken);
+                var permissionSets = metadata.GetTypeDefinition(typeHandle).GetDeclarativeSecurityAttributes()
+                    .Select(handle => System.Text.Encoding.UTF8.GetString(metadata.GetBlobBytes(metadata.GetDeclarativeSecurityAttribute(handle).PermissionSet)));
+                Assert.IsTrue(permissionSets.Any(set => set.Contains("System.Security.Permissions.PermissionSetAttribute") && set.Contains("FullTrust")),
+                    "ThisAddIn should declare a FullTrust PermissionSet.");
+            }
         }
 
         [TestMethod]

@@ -33,6 +33,7 @@ namespace AddIn_Test_Project.Tests.View
             {
                 try { action(); }
                 catch (Exception ex) { captured = ex; }
+                finally { _keySource?.Dispose(); _keySource = null; }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
@@ -603,11 +604,15 @@ namespace AddIn_Test_Project.Tests.View
             };
         }
 
+        [ThreadStatic]
+        private static HwndSource _keySource;
+
         private static KeyEventArgs CreateKeyArgs(Visual source, Key key)
         {
             // A key event needs a PresentationSource; a combo that is not in a window has none, so
-            // a 1x1 HwndSource is made as a fallback. This needs the STA thread.
-            var presentationSource = PresentationSource.FromVisual(source) ?? new HwndSource(new HwndSourceParameters("TimeEditorTests", 1, 1));
+            // a 1x1 HwndSource is made as a fallback, once for the test's STA thread, whose end in
+            // RunOnSta disposes it.
+            var presentationSource = PresentationSource.FromVisual(source) ?? (_keySource ?? (_keySource = new HwndSource(new HwndSourceParameters("TimeEditorTests", 1, 1))));
             return new KeyEventArgs(Keyboard.PrimaryDevice, presentationSource, 0, key)
             {
                 RoutedEvent = Keyboard.PreviewKeyDownEvent

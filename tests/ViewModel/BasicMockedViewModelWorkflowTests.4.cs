@@ -230,14 +230,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 DrainDispatcher();
 
                 Assert.IsTrue(viewModel.HasAttachments);
-                // Loading does not always produce a case box with the basic stubs. Seeding one
-                // keeps the rest of the test working, and the later assertion still requires
-                // exactly one box.
-                if (viewModel.Boxes.Count == 0)
-                {
-                    SeedFiledCase(viewModel, mocks);
-                }
-
+                // The case detected first is loaded as the one box.
                 Assert.AreEqual(1, viewModel.Boxes.Count);
                 Assert.AreEqual(Visibility.Visible, viewModel.DescriptionBoxVisibility);
 

@@ -41,12 +41,6 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 // Work queued on the dispatcher during loading must run before Boxes is read,
                 // otherwise the count check sees a half-loaded view model.
                 DrainDispatcher();
-                // Boxes may still be empty after loading and draining; seeding a case here lets
-                // the save path run either way, and the later Single() call needs exactly one box.
-                if (viewModel.Boxes.Count == 0)
-                {
-                    SeedFiledCase(viewModel, mocks);
-                }
 
                 Assert.IsTrue(viewModel.ImportAsDetached);
                 Assert.AreEqual(Visibility.Collapsed, viewModel.DescriptionBoxVisibility);
@@ -91,10 +85,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 await viewModel.OnLoaded();
                 await viewModel.OnDataLoaded();
                 DrainDispatcher();
-                if (viewModel.Boxes.Count == 0)
-                {
-                    SeedFiledCase(viewModel, mocks);
-                }
+                Assert.AreEqual(1, viewModel.Boxes.Count);
                 // Setting two messages switches SaveMailCommand to bulk filing, so two stored
                 // mails are expected, each with the shared description.
                 viewModel.MultipleMailItemSelected = new MailItemInfo[] { Samples.MailItem(false), Samples.MailItem(false) };

@@ -248,6 +248,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 mocks.Broker.Publish<MailItemChangedEvent, MailItemInfo>(Samples.MailItem());
                 Assert.IsTrue(mocks.Navigation.Navigations.Contains("Back"));
                 Assert.IsTrue(mocks.Navigation.Navigations.Any(x => x.Contains("IChoiceScenarioViewModel")));
+                await appointment.OnUnloaded();
 
                 var taskMail = Samples.MailItem(true);
                 taskMail.AdditionalInfo.ShowAdditionalSteps = true;
@@ -283,8 +284,11 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 Assert.AreEqual(false, taskDiscarded);
                 task.Action = null;
                 task.DiscardCommand.Execute();
+                // The navigations so far are dropped, so the assertion reads what the task does on the event.
+                mocks.Navigation.Navigations.Clear();
                 mocks.Broker.Publish<MailItemChangedEvent, MailItemInfo>(Samples.MailItem());
                 Assert.IsTrue(mocks.Navigation.Navigations.Any(x => x.Contains("IChoiceScenarioViewModel")));
+                await task.OnUnloaded();
             });
         }
     }

@@ -143,35 +143,6 @@ namespace AddIn_Test_Project.Tests.ViewModel
             viewModel.Boxes.Add(new CaseViewModel(null, Samples.CaseInfo(1), folder, false, mocks.Localization, mocks.Broker));
         }
 
-        private static CaseViewModel SeedFiledCase(FiledViewModel viewModel, BasicMocks mocks)
-        {
-            var folder = Samples.Folders().First();
-            var caseViewModel = new CaseViewModel(null, Samples.CaseInfo(1), folder, false, mocks.Localization, mocks.Broker);
-            viewModel.Boxes.Clear();
-            viewModel.Boxes.Add(caseViewModel);
-            // Assumes the case view model creates its main folder as the first child. The mail
-            // itself is attached there as "<subject>.msg" and selected.
-            var mainFolder = (FolderViewModel)caseViewModel.Children[0];
-            mainFolder.AttachmentDto = new AttachmentsInfo
-            {
-                Name = viewModel.MailItem.Subject + ".msg",
-                FolderID = mainFolder.ID
-            };
-            mainFolder.IsSelected = true;
-
-            // Each mail attachment becomes a selected child folder whose DTO is stamped with this
-            // case's ID and the sample folder's ID, mirroring a filing in which every attachment
-            // goes to the same folder.
-            foreach (var attachment in viewModel.MailItem.Attachments.Cast<AttachmentsInfo>())
-            {
-                var childFolder = new FolderViewModel(folder, caseViewModel, false, mocks.Localization) { AttachmentDto = attachment, IsSelected = true };
-                attachment.CaseID = caseViewModel.ID;
-                attachment.FolderID = folder.ID;
-                caseViewModel.Children.Add(childFolder);
-            }
-            return caseViewModel;
-        }
-
         /// <summary>
         /// Queues a Background-priority item that ends a nested frame, so PushFrame returns only
         /// after every pending item of higher priority on this dispatcher has run.

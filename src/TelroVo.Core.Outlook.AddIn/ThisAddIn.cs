@@ -21,7 +21,7 @@ using TelroVo.Kleos.Outlook.Infrastractures.WPF;
 namespace TelroVo.Core.KleosOutlookAddIn
 {
     /// <summary>
-    /// The add-in inside Outlook. At start it makes its services (ThisAddIn.2.cs), follows Outlook's main window
+    /// The add-in inside Outlook. At start it makes its services (ThisAddIn.Services.cs), follows Outlook's main window
     /// and every mail window, gives each a Kleos shell in a task pane (shown and hidden by the ribbon's Kleos
     /// button), hands the selected mails to the main window's shell once the selection has settled, and runs the
     /// filing callback of a mail sent from the pane on its copy in Sent Items.

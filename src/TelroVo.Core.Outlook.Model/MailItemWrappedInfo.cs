@@ -246,9 +246,9 @@ namespace TelroVo.Core.Outlook.Model
             _showHidePanel(visible);
         }
 
-        public void NewPreparedEmail(string body, string constant)
+        public void NewPreparedEmail(string body, string subject)
         {
-            _newPreparedEmail(body, constant);
+            _newPreparedEmail(body, subject);
         }
 
         public void ClearUserProperties()

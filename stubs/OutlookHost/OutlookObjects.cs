@@ -45,7 +45,7 @@ namespace OutlookHost
 
         public object CreateItem(OlItemType ItemType)
         {
-            return new HostMailItem(this, ((HostNameSpace)Session).CurrentUser.Name, ((HostNameSpace)Session).CurrentUser.Address, string.Empty, string.Empty, false);
+            return new HostMailItem(this, Session.CurrentUser.Name, Session.CurrentUser.Address, string.Empty, string.Empty, false);
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace OutlookHost
                 case OlDefaultFolders.olFolderSentMail:
                     return SentItems;
                 default:
-                    throw new System.Runtime.InteropServices.COMException("The store has no such default folder.");
+                    throw new COMException("The store has no such default folder.");
             }
         }
     }

@@ -116,7 +116,7 @@ namespace OutlookHost
             reply.Body = "Thank you, received.";
             reply.Display(false);
             Pump();
-            var inspector = (Inspector)outlook.HostInspectors.Cast<HostInspector>().Last();
+            var inspector = outlook.HostInspectors.Cast<HostInspector>().Last();
             ShowKleosButton(ribbons["Microsoft.Outlook.Mail.Compose"], inspector);
             var replyShell = Shells(addin).Last();
             ShowShell("the mail window's", replyShell);

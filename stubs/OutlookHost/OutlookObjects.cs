@@ -530,10 +530,7 @@ namespace OutlookHost
             return _recipients.GetEnumerator();
         }
     }
-}
 
-namespace OutlookHost
-{
     internal sealed class HostAttachment : Attachment
     {
         private readonly string _source;

@@ -587,24 +587,24 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         {
             var addIn = CreateUninitializedAddIn();
             var method = GetMethod("IsLastSelectionChanged", BindingFlags.NonPublic | BindingFlags.Instance);
-            var cfi = Guid.NewGuid();
+            var windowId = Guid.NewGuid();
             // The mail interface type is taken from the method's second parameter, so this test
             // needs no compile-time reference to the host interop types.
             var mailItemType = method.GetParameters()[1].ParameterType.GetGenericArguments()[0];
 
             // A null selection counts as a change. The same Guid is used throughout, so each later
             // call is compared with the selection stored by the call before it.
-            Assert.AreEqual(true, method.Invoke(addIn, new object[] { cfi, null }));
+            Assert.AreEqual(true, method.Invoke(addIn, new object[] { windowId, null }));
 
             var first = CreateMailArray(mailItemType, "entry-1");
             var sameEntry = CreateMailArray(mailItemType, "entry-1");
             var differentEntry = CreateMailArray(mailItemType, "entry-2");
 
-            Assert.AreEqual(true, method.Invoke(addIn, new object[] { cfi, first }));
+            Assert.AreEqual(true, method.Invoke(addIn, new object[] { windowId, first }));
             // This is a different proxy object with an equal EntryID. The expected false shows
             // that comparison is made by entry id, not by object reference.
-            Assert.AreEqual(false, method.Invoke(addIn, new object[] { cfi, sameEntry }));
-            Assert.AreEqual(true, method.Invoke(addIn, new object[] { cfi, differentEntry }));
+            Assert.AreEqual(false, method.Invoke(addIn, new object[] { windowId, sameEntry }));
+            Assert.AreEqual(true, method.Invoke(addIn, new object[] { windowId, differentEntry }));
         }
 
         [TestMethod]

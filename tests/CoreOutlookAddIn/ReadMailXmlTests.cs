@@ -48,7 +48,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // load failure surfaces as a class initialization error before this assert runs.
             _addinAssembly = Assembly.Load(AssemblyName);
             Assert.IsNotNull(_addinAssembly,
-                (string?)("Could not load assembly '" + AssemblyName + "'."));
+                "Could not load assembly '" + AssemblyName + "'.");
         }
 
         private static string ReadResource()
@@ -57,8 +57,8 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // into a readable failure instead of a null dereference.
             using (var stream = _addinAssembly.GetManifestResourceStream(ResourceName))
             {
-                Assert.IsNotNull(stream, (string?)("Embedded resource '" + ResourceName +
-                    "' was not found in '" + AssemblyName + "'."));
+                Assert.IsNotNull(stream, "Embedded resource '" + ResourceName +
+                    "' was not found in '" + AssemblyName + "'.");
                 // StreamReader detects a byte order mark and otherwise assumes UTF-8; the raw text
                 // is only used for substring checks, so encoding differences only matter if they
                 // hide those markers.
@@ -75,8 +75,8 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // order does not matter.
             using (var stream = _addinAssembly.GetManifestResourceStream(ResourceName))
             {
-                Assert.IsNotNull(stream, (string?)("Embedded resource '" + ResourceName +
-                    "' was not found in '" + AssemblyName + "'."));
+                Assert.IsNotNull(stream, "Embedded resource '" + ResourceName +
+                    "' was not found in '" + AssemblyName + "'.");
                 // XDocument.Load throws XmlException on malformed markup, so well-formedness is
                 // checked by any test that calls this, not just the validity test.
                 return XDocument.Load(stream);
@@ -88,7 +88,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         {
             var names = _addinAssembly.GetManifestResourceNames();
             Assert.IsTrue(names.Contains(ResourceName, StringComparer.Ordinal),
-                (string?)("Expected resource '" + ResourceName + "' among embedded resources."));
+                "Expected resource '" + ResourceName + "' among embedded resources.");
         }
 
         [TestMethod]
@@ -96,21 +96,21 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         {
             var content = ReadResource();
             Assert.IsFalse(string.IsNullOrWhiteSpace(content),
-                (string?)"ReadMail.xml resource should not be empty.");
+                "ReadMail.xml resource should not be empty.");
         }
 
         [TestMethod]
         public void Resource_IsValidXml()
         {
             var doc = LoadResource();
-            Assert.IsNotNull(doc.Root, (string?)"ReadMail.xml has no root element.");
+            Assert.IsNotNull(doc.Root, "ReadMail.xml has no root element.");
         }
 
         [TestMethod]
         public void Resource_DeclaresXmlVersion1_0()
         {
             var doc = LoadResource();
-            Assert.IsNotNull(doc.Declaration, (string?)"Expected an <?xml ... ?> declaration.");
+            Assert.IsNotNull(doc.Declaration, "Expected an <?xml ... ?> declaration.");
             // XDocument.Declaration is null when the file has no declaration, hence the preceding
             // null check.
             Assert.AreEqual("1.0", doc.Declaration!.Version);
@@ -123,9 +123,9 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var root = doc.Root!;
 
             Assert.AreEqual("customUI", root.Name.LocalName,
-                (string?)"Root element should be <customUI>.");
+                "Root element should be <customUI>.");
             Assert.AreEqual(CustomUiNamespace, root.Name.NamespaceName,
-                (string?)"Root element must be in the Office 2009/07 customui namespace.");
+                "Root element must be in the Office 2009/07 customui namespace.");
         }
 
         [TestMethod]
@@ -135,7 +135,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // onLoad is unqualified, so it is looked up with no namespace; a prefixed attribute
             // would not be found.
             var onLoad = doc.Root!.Attribute("onLoad");
-            Assert.IsNotNull(onLoad, (string?)"Expected onLoad attribute on <customUI>.");
+            Assert.IsNotNull(onLoad, "Expected onLoad attribute on <customUI>.");
             Assert.AreEqual("Ribbon_Load", onLoad!.Value);
         }
 
@@ -145,15 +145,15 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var doc = LoadResource();
             XNamespace ns = CustomUiNamespace;
             var ribbon = doc.Root!.Element(ns + "ribbon");
-            Assert.IsNotNull(ribbon, (string?)"Expected <ribbon> child of <customUI>.");
+            Assert.IsNotNull(ribbon, "Expected <ribbon> child of <customUI>.");
 
             var tabs = ribbon!.Element(ns + "tabs");
-            Assert.IsNotNull(tabs, (string?)"Expected <tabs> child of <ribbon>.");
+            Assert.IsNotNull(tabs, "Expected <tabs> child of <ribbon>.");
 
             var tab = tabs!.Elements(ns + "tab").ToArray();
             // Only direct tab children of tabs are counted; a tab nested elsewhere would not
             // affect this count.
-            Assert.AreEqual(1, tab.Length, (string?)"Expected exactly one <tab>.");
+            Assert.AreEqual(1, tab.Length, "Expected exactly one <tab>.");
         }
 
         [TestMethod]
@@ -171,8 +171,8 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             Assert.IsNotNull(tab);
             // Casting an XAttribute to string gives null for an absent attribute, so a missing
             // idMso fails as a value mismatch rather than throwing.
-            Assert.AreEqual("TabReadMessage", (string?)tab!.Attribute("idMso"),
-                (string?)"Expected the customization to extend the built-in TabReadMessage.");
+            Assert.AreEqual("TabReadMessage", (string)tab!.Attribute("idMso"),
+                "Expected the customization to extend the built-in TabReadMessage.");
         }
 
         [TestMethod]
@@ -183,10 +183,10 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // SingleOrDefault throws InvalidOperationException when there are two or more groups,
             // so duplicates fail the test by exception, not by the assert message.
             var group = doc.Descendants(ns + "group").SingleOrDefault();
-            Assert.IsNotNull(group, (string?)"Expected exactly one <group> element.");
+            Assert.IsNotNull(group, "Expected exactly one <group> element.");
 
-            Assert.AreEqual("KleosGroup", (string?)group!.Attribute("id"));
-            Assert.AreEqual("Kleos", (string?)group.Attribute("label"));
+            Assert.AreEqual("KleosGroup", (string)group!.Attribute("id"));
+            Assert.AreEqual("Kleos", (string)group.Attribute("label"));
         }
 
         [TestMethod]
@@ -197,16 +197,16 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // Same as for the group: more than one toggleButton throws instead of reaching the
             // assert.
             var btn = doc.Descendants(ns + "toggleButton").SingleOrDefault();
-            Assert.IsNotNull(btn, (string?)"Expected exactly one <toggleButton> element.");
+            Assert.IsNotNull(btn, "Expected exactly one <toggleButton> element.");
 
-            Assert.AreEqual("KleosButton", (string?)btn!.Attribute("id"));
-            Assert.AreEqual("large", (string?)btn.Attribute("size"));
-            Assert.AreEqual("Kleos", (string?)btn.Attribute("label"));
+            Assert.AreEqual("KleosButton", (string)btn!.Attribute("id"));
+            Assert.AreEqual("large", (string)btn.Attribute("size"));
+            Assert.AreEqual("Kleos", (string)btn.Attribute("label"));
             // These values name callback methods in the add-in's ribbon class; renaming either
             // side without the other breaks the button at runtime, which this test guards.
-            Assert.AreEqual("Kleos_Get_Image", (string?)btn.Attribute("getImage"));
-            Assert.AreEqual("OnMyToggleClick", (string?)btn.Attribute("onAction"));
-            Assert.AreEqual("GetTaskPaneVisibility", (string?)btn.Attribute("getPressed"));
+            Assert.AreEqual("Kleos_Get_Image", (string)btn.Attribute("getImage"));
+            Assert.AreEqual("OnMyToggleClick", (string)btn.Attribute("onAction"));
+            Assert.AreEqual("GetTaskPaneVisibility", (string)btn.Attribute("getPressed"));
         }
 
         [TestMethod]
@@ -220,17 +220,17 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var ids = doc.Descendants()
                 .Where(e => controlElements.Contains(e.Name.LocalName)
                          && e.Name.NamespaceName == CustomUiNamespace)
-                .Select(e => (string?)e.Attribute("id"))
+                .Select(e => (string)e.Attribute("id"))
                 .Where(id => !string.IsNullOrEmpty(id))
                 .ToArray();
 
             // Guards against the filter matching nothing, which would otherwise make the
             // distinct-count check pass vacuously.
             Assert.IsTrue(ids.Length > 0,
-                (string?)"Expected at least one control with an id.");
+                "Expected at least one control with an id.");
             // Ordinal comparison makes ids differing only in case count as distinct.
             Assert.AreEqual(ids.Length, ids.Distinct(StringComparer.Ordinal).Count(),
-                (string?)"Control ids should be unique across the document.");
+                "Control ids should be unique across the document.");
         }
 
         [TestMethod]
@@ -243,20 +243,20 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // among Descendants.
             var contextualTabs = doc.Descendants(ns + "contextualTabs").ToArray();
             Assert.IsFalse(contextualTabs.Any(),
-                (string?)"<contextualTabs> is expected to be commented out and not active.");
+                "<contextualTabs> is expected to be commented out and not active.");
 
             // No <tabSet> or <button> elements are expected outside the commented section.
             Assert.IsFalse(doc.Descendants(ns + "tabSet").Any(),
-                (string?)"No active <tabSet> elements expected.");
+                "No active <tabSet> elements expected.");
             Assert.IsFalse(doc.Descendants(ns + "button").Any(),
-                (string?)"No active <button> elements expected (the only one is in a comment).");
+                "No active <button> elements expected (the only one is in a comment).");
 
             // The commented sample must remain present in the source.
             var raw = ReadResource();
             // This is a loose text check: it passes if any comment exists and the word appears
             // anywhere, not necessarily inside that comment.
             Assert.IsTrue(raw.Contains("<!--") && raw.Contains("contextualTabs"),
-                (string?)"Expected the contextualTabs sample to remain present as a comment for future reference.");
+                "Expected the contextualTabs sample to remain present as a comment for future reference.");
         }
 
         [TestMethod]

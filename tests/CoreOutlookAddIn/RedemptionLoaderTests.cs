@@ -33,13 +33,13 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
         {
             _addinAssembly = Assembly.Load(AssemblyName);
             Assert.IsNotNull(_addinAssembly,
-                (string?)("Could not load assembly '" + AssemblyName + "'."));
+                "Could not load assembly '" + AssemblyName + "'.");
 
             // The null-forgiving operator only silences the compiler; the following assert does
             // the real null check.
             _loaderType = _addinAssembly.GetType(TypeName, throwOnError: false)!;
             Assert.IsNotNull(_loaderType,
-                (string?)("Type '" + TypeName + "' was not found."));
+                "Type '" + TypeName + "' was not found.");
         }
 
         private static PropertyInfo GetPublicStaticProperty(string name)
@@ -49,7 +49,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var prop = _loaderType.GetProperty(name,
                 BindingFlags.Public | BindingFlags.Static);
             Assert.IsNotNull(prop,
-                (string?)("Public static property '" + name + "' was not found."));
+                "Public static property '" + name + "' was not found.");
             return prop!;
         }
 
@@ -61,7 +61,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // A C# static class compiles to an abstract sealed type; that pair is how reflection
             // identifies it.
             Assert.IsTrue(_loaderType.IsAbstract && _loaderType.IsSealed,
-                (string?)"RedemptionLoader should be a static class (abstract + sealed).");
+                "RedemptionLoader should be a static class (abstract + sealed).");
         }
 
         [TestMethod]
@@ -72,7 +72,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var ctors = _loaderType.GetConstructors(
                 BindingFlags.Public | BindingFlags.Instance);
             Assert.AreEqual(0, ctors.Length,
-                (string?)"Static class must not expose instance constructors.");
+                "Static class must not expose instance constructors.");
         }
 
         [TestMethod]
@@ -96,13 +96,13 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
                 var method = _loaderType.GetMethod(methodName,
                     BindingFlags.Public | BindingFlags.Static);
                 Assert.IsNotNull(method,
-                    (string?)("Expected public static factory method '" + methodName + "'."));
+                    "Expected public static factory method '" + methodName + "'.");
                 // Factories with optional parameters would also fail, since those still count as
                 // parameters.
                 Assert.AreEqual(0, method!.GetParameters().Length,
-                    (string?)("Factory '" + methodName + "' should be parameterless."));
+                    "Factory '" + methodName + "' should be parameterless.");
                 Assert.AreNotEqual(typeof(void), method.ReturnType,
-                    (string?)("Factory '" + methodName + "' should return a value."));
+                    "Factory '" + methodName + "' should return a value.");
             }
         }
 
@@ -115,9 +115,9 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             Assert.AreEqual(typeof(string), prop64.PropertyType);
             Assert.AreEqual(typeof(string), prop32.PropertyType);
             Assert.IsTrue(prop64.CanRead && prop64.CanWrite,
-                (string?)"DllLocation64Bit should expose both a getter and a setter.");
+                "DllLocation64Bit should expose both a getter and a setter.");
             Assert.IsTrue(prop32.CanRead && prop32.CanWrite,
-                (string?)"DllLocation32Bit should expose both a getter and a setter.");
+                "DllLocation32Bit should expose both a getter and a setter.");
         }
 
         [TestMethod]
@@ -136,14 +136,14 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
                 var field = _loaderType.GetField(fieldName,
                     BindingFlags.NonPublic | BindingFlags.Static);
                 Assert.IsNotNull(field,
-                    (string?)("Expected private static field '" + fieldName + "'."));
+                    "Expected private static field '" + fieldName + "'.");
             }
 
             // Only arity and the Guid parameter type are checked, not the return type.
             var newRedemptionObject = _loaderType.GetMethod("NewRedemptionObject",
                 BindingFlags.NonPublic | BindingFlags.Static);
             Assert.IsNotNull(newRedemptionObject,
-                (string?)"Expected private static helper 'NewRedemptionObject'.");
+                "Expected private static helper 'NewRedemptionObject'.");
             var ps = newRedemptionObject!.GetParameters();
             Assert.AreEqual(1, ps.Length);
             Assert.AreEqual(typeof(Guid), ps[0].ParameterType);
@@ -160,22 +160,22 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // public would make them disappear from this list.
             var win32 = nested.FirstOrDefault(t => t.Name == "Win32NativeMethods");
             Assert.IsNotNull(win32,
-                (string?)"Expected nested 'Win32NativeMethods' helper.");
+                "Expected nested 'Win32NativeMethods' helper.");
             Assert.IsTrue(win32!.IsClass);
 
             Assert.IsTrue(nested.Any(t => t.Name == "IClassFactory" && t.IsInterface),
-                (string?)"Expected nested COM interop interface 'IClassFactory'.");
+                "Expected nested COM interop interface 'IClassFactory'.");
             Assert.IsTrue(nested.Any(t => t.Name == "IUnknown" && t.IsInterface),
-                (string?)"Expected nested COM interop interface 'IUnknown'.");
+                "Expected nested COM interop interface 'IUnknown'.");
 
             // Delegate types derive from System.Delegate, which is how nested delegates are told
             // apart from classes and interfaces here.
             Assert.IsTrue(
                 nested.Any(t => t.Name == "DllGetClassObject" && typeof(System.Delegate).IsAssignableFrom(t)),
-                (string?)"Expected nested delegate 'DllGetClassObject'.");
+                "Expected nested delegate 'DllGetClassObject'.");
             Assert.IsTrue(
                 nested.Any(t => t.Name == "DllCanUnloadNow" && typeof(System.Delegate).IsAssignableFrom(t)),
-                (string?)"Expected nested delegate 'DllCanUnloadNow'.");
+                "Expected nested delegate 'DllCanUnloadNow'.");
         }
 
         [TestMethod]
@@ -194,9 +194,9 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var getProcAddress = helper.GetMethod("GetProcAddress",
                 BindingFlags.Public | BindingFlags.Static);
 
-            Assert.IsNotNull(loadLibrary, (string?)"Expected P/Invoke 'LoadLibraryW'.");
-            Assert.IsNotNull(freeLibrary, (string?)"Expected P/Invoke 'FreeLibrary'.");
-            Assert.IsNotNull(getProcAddress, (string?)"Expected P/Invoke 'GetProcAddress'.");
+            Assert.IsNotNull(loadLibrary, "Expected P/Invoke 'LoadLibraryW'.");
+            Assert.IsNotNull(freeLibrary, "Expected P/Invoke 'FreeLibrary'.");
+            Assert.IsNotNull(getProcAddress, "Expected P/Invoke 'GetProcAddress'.");
 
             Assert.AreEqual(typeof(IntPtr), loadLibrary!.ReturnType);
             // Only return types are asserted; parameter signatures and DllImport attributes are
@@ -211,32 +211,32 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var prop = GetPublicStaticProperty("DllLocation64Bit");
             // Reading the getter runs the type's static initializer, which computes the default
             // path.
-            var actual = (string?)prop.GetValue(null);
+            var actual = (string)prop.GetValue(null);
 
             Assert.IsFalse(string.IsNullOrWhiteSpace(actual),
-                (string?)"Default value should not be empty.");
+                "Default value should not be empty.");
             Assert.IsTrue(actual!.EndsWith("redemption64.dll", StringComparison.OrdinalIgnoreCase),
-                (string?)("Expected default 64-bit path to end with 'redemption64.dll' but was '" +
-                    actual + "'."));
+                "Expected default 64-bit path to end with 'redemption64.dll' but was '" +
+                    actual + "'.");
             // The default must be rooted, so a default relative to the current working directory
             // fails.
             Assert.IsTrue(Path.IsPathRooted(actual),
-                (string?)("Expected default 64-bit path to be absolute: '" + actual + "'."));
+                "Expected default 64-bit path to be absolute: '" + actual + "'.");
         }
 
         [TestMethod]
         public void DllLocation32Bit_Default_PointsToRedemptionDllNextToHostAssembly()
         {
             var prop = GetPublicStaticProperty("DllLocation32Bit");
-            var actual = (string?)prop.GetValue(null);
+            var actual = (string)prop.GetValue(null);
 
             Assert.IsFalse(string.IsNullOrWhiteSpace(actual),
-                (string?)"Default value should not be empty.");
+                "Default value should not be empty.");
             Assert.IsTrue(actual!.EndsWith("redemption.dll", StringComparison.OrdinalIgnoreCase),
-                (string?)("Expected default 32-bit path to end with 'redemption.dll' but was '" +
-                    actual + "'."));
+                "Expected default 32-bit path to end with 'redemption.dll' but was '" +
+                    actual + "'.");
             Assert.IsTrue(Path.IsPathRooted(actual),
-                (string?)("Expected default 32-bit path to be absolute: '" + actual + "'."));
+                "Expected default 32-bit path to be absolute: '" + actual + "'.");
         }
 
         [TestMethod]
@@ -247,11 +247,11 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
 
             // GetDirectoryName returns null for a null path, so two null defaults would compare
             // equal; the default tests cover that case.
-            var dir64 = Path.GetDirectoryName((string?)prop64.GetValue(null));
-            var dir32 = Path.GetDirectoryName((string?)prop32.GetValue(null));
+            var dir64 = Path.GetDirectoryName((string)prop64.GetValue(null));
+            var dir32 = Path.GetDirectoryName((string)prop32.GetValue(null));
 
             Assert.AreEqual(dir64, dir32,
-                (string?)"Both default DLL locations should point to the same directory.");
+                "Both default DLL locations should point to the same directory.");
         }
 
         [TestMethod]
@@ -260,8 +260,8 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             var prop64 = GetPublicStaticProperty("DllLocation64Bit");
             var prop32 = GetPublicStaticProperty("DllLocation32Bit");
 
-            var original64 = (string?)prop64.GetValue(null);
-            var original32 = (string?)prop32.GetValue(null);
+            var original64 = (string)prop64.GetValue(null);
+            var original32 = (string)prop32.GetValue(null);
 
             // The properties are process-wide static state; restoring the originals in finally
             // keeps the default-path tests valid regardless of run order.
@@ -270,8 +270,8 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
                 prop64.SetValue(null, @"C:\custom\path\redemption64.dll");
                 prop32.SetValue(null, @"C:\custom\path\redemption.dll");
 
-                Assert.AreEqual(@"C:\custom\path\redemption64.dll", (string?)prop64.GetValue(null));
-                Assert.AreEqual(@"C:\custom\path\redemption.dll", (string?)prop32.GetValue(null));
+                Assert.AreEqual(@"C:\custom\path\redemption64.dll", (string)prop64.GetValue(null));
+                Assert.AreEqual(@"C:\custom\path\redemption.dll", (string)prop32.GetValue(null));
 
                 // Null and empty values round-trip as well.
                 prop64.SetValue(null, null);
@@ -280,8 +280,8 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
                 prop32.SetValue(null, string.Empty);
 
                 // Shows the setter applies no fallback to the default when given null.
-                Assert.IsNull((string?)prop64.GetValue(null));
-                Assert.AreEqual(string.Empty, (string?)prop32.GetValue(null));
+                Assert.IsNull((string)prop64.GetValue(null));
+                Assert.AreEqual(string.Empty, (string)prop32.GetValue(null));
             }
             finally
             {
@@ -299,7 +299,7 @@ namespace AddIn_Test_Project.Tests.CoreOutlookAddIn
             // A null lock object would make a lock statement throw ArgumentNullException on first
             // use.
             Assert.IsNotNull(field!.GetValue(null),
-                (string?)"_criticalSection lock object must be initialized.");
+                "_criticalSection lock object must be initialized.");
         }
 
         [TestMethod]

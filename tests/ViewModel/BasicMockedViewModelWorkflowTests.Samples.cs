@@ -6,13 +6,6 @@ using System.Net.Mail;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.ViewModel;
-using WompiCase = TelroVo.Core.Outlook.Model.CaseInfo;
-using WompiContext = TelroVo.Core.Outlook.Model.WkContext;
-using WompiEmail = TelroVo.Core.Outlook.Model.EmailInfo;
-using WompiFolder = TelroVo.Core.Outlook.Model.FolderInfo;
-using WompiLanguage = TelroVo.Core.Outlook.Model.LanguageInfo;
-using WompiMailItem = TelroVo.Core.Outlook.Model.MailItemInfo;
-using WompiRecipient = TelroVo.Core.Outlook.Model.RecipientInfo;
 
 namespace AddIn_Test_Project.Tests.ViewModel
 {
@@ -25,8 +18,8 @@ namespace AddIn_Test_Project.Tests.ViewModel
             /// grants list only the create operations for calendar, task and timesheet, and no
             /// module grants at all.
             /// </summary>
-            public static WompiContext Context() =>
-                new WompiContext
+            public static WkContext Context() =>
+                new WkContext
                 {
                     UserName = "tester",
                     Site = "site.example",
@@ -48,7 +41,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
             /// isNewMail is the only input. Every other field is fixed, so two calls differ only in
             /// IsNewMail and in their temp file paths.
             /// </summary>
-            public static WompiMailItem MailItem(bool newMail = false, bool withAttachment = false)
+            public static MailItemInfo MailItem(bool newMail = false, bool withAttachment = false)
             {
                 // Each delegate stands in for one operation of the wrapped mail. Most do nothing
                 // or echo their input back. The save and attachment delegates write a real temp
@@ -79,15 +72,15 @@ namespace AddIn_Test_Project.Tests.ViewModel
 
                 // The sender and the single TO recipient are the same contact (id 4). This means
                 // tests that dedupe or match the sender against the recipients see an overlap.
-                var mailItem = new WompiMailItem(wrapped)
+                var mailItem = new MailItemInfo(wrapped)
                 {
                     Subject = "Subject",
                     Body = "Body",
                     BodyHtml = "<html></html>",
                     From = RecipientInfo("recipient@example.invalid", 4),
-                    TO = new List<WompiRecipient> { RecipientInfo("recipient@example.invalid", 4) },
-                    CC = new List<WompiRecipient>(),
-                    BCC = new List<WompiRecipient>(),
+                    TO = new List<RecipientInfo> { RecipientInfo("recipient@example.invalid", 4) },
+                    CC = new List<RecipientInfo>(),
+                    BCC = new List<RecipientInfo>(),
                     Attachments = new List<AttachmentsInfo> { AttachmentInfo(3, "document.docx", "docx", "doc", 10) },
                     UserProperties = new List<Tuple<string, object>>(),
                     BoxType = FolderType.Inbox,
@@ -111,7 +104,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 return mailItem;
             }
 
-            public static WompiLanguage LanguageInfo() => new WompiLanguage
+            public static LanguageInfo LanguageInfo() => new LanguageInfo
             {
                 ID = 1,
                 Culture = "en",
@@ -122,8 +115,8 @@ namespace AddIn_Test_Project.Tests.ViewModel
             /// Every case shares the same folder tree regardless of id. Name and Reference follow
             /// the id, so CaseInfo(2) gives "Case 2" and "REF2".
             /// </summary>
-            public static WompiCase CaseInfo(int id = 1) =>
-                new WompiCase
+            public static CaseInfo CaseInfo(int id = 1) =>
+                new CaseInfo
                 {
                     ID = id,
                     Name = $"Case {id}",
@@ -153,18 +146,18 @@ namespace AddIn_Test_Project.Tests.ViewModel
             /// result do not affect later calls, but reference equality between calls never holds.
             /// Folder 10 has one child (11), and folder 20 has none.
             /// </summary>
-            public static IEnumerable<WompiFolder> Folders() => new[]
+            public static IEnumerable<FolderInfo> Folders() => new[]
             {
-                new WompiFolder
+                new FolderInfo
                 {
                     ID = 10,
                     Name = "Root",
                     UnlocalizedName = "Root",
                     BoxType = FolderType.Inbox,
                     IsCaseRelated = true,
-                    Children = new List<WompiFolder>
+                    Children = new List<FolderInfo>
                     {
-                        new WompiFolder
+                        new FolderInfo
                         {
                             ID = 11,
                             ParentID = 10,
@@ -172,18 +165,18 @@ namespace AddIn_Test_Project.Tests.ViewModel
                             UnlocalizedName = "Child",
                             BoxType = FolderType.Inbox,
                             IsCaseRelated = true,
-                            Children = new List<WompiFolder>()
+                            Children = new List<FolderInfo>()
                         }
                     }
                 },
-                new WompiFolder
+                new FolderInfo
                 {
                     ID = 20,
                     Name = "Archive",
                     UnlocalizedName = "Archive",
                     BoxType = FolderType.Inbox,
                     IsCaseRelated = true,
-                    Children = new List<WompiFolder>()
+                    Children = new List<FolderInfo>()
                 }
             };
 
@@ -240,8 +233,8 @@ namespace AddIn_Test_Project.Tests.ViewModel
             /// <summary>
             /// TypeRecipient is always CC, even when the recipient is placed in the TO list.
             /// </summary>
-            public static WompiRecipient RecipientInfo(string email = "recipient@example.invalid", int id = 4) =>
-                new WompiRecipient
+            public static RecipientInfo RecipientInfo(string email = "recipient@example.invalid", int id = 4) =>
+                new RecipientInfo
                 {
                     ID = id,
                     Name = $"Recipient {id}",
@@ -249,10 +242,10 @@ namespace AddIn_Test_Project.Tests.ViewModel
                     Type = RecipientTypeInfo.Contact,
                     TypeRecipient = RecipientType.CC,
                     CasePartyType = "Client",
-                    Children = new List<WompiRecipient>()
+                    Children = new List<RecipientInfo>()
                 };
 
-            public static IEnumerable<WompiRecipient> Recipients() => new[]
+            public static IEnumerable<RecipientInfo> Recipients() => new[]
             {
                 RecipientInfo("recipient@example.invalid", 4),
                 RecipientInfo("other@example.invalid", 5)

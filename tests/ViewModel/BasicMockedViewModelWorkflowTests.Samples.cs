@@ -38,7 +38,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 };
 
             /// <summary>
-            /// isNewMail is the only input. Every other field is fixed, so two calls differ only in
+            /// newMail is the only input used. Every other field is fixed, so two calls differ only in
             /// IsNewMail and in their temp file paths.
             /// </summary>
             public static MailItemInfo MailItem(bool newMail = false, bool withAttachment = false)

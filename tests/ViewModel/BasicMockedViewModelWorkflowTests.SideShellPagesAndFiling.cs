@@ -114,7 +114,7 @@ namespace AddIn_Test_Project.Tests.ViewModel
                 // cannot skip straight to the end.
                 Assert.IsFalse(tutorial.CanStart);
                 // Loading the tutorial disables tutorial access through the event. Unloading it at
-                // line 121 enables access again.
+                // the end of these steps enables access again.
                 Assert.IsTrue(tutorialEvents.Any(x => x.Enabled == false));
                 tutorial.OkCommand.Execute();
                 Assert.AreEqual(EnumTutorial.Filing, tutorial.EnumTutorial);

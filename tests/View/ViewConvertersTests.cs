@@ -248,7 +248,7 @@ namespace AddIn_Test_Project.Tests.View
             var extensionConverter = new ExtensionToImageConverter();
 
             // FileExtToImagePathConverter takes whole file names and maps on the part after the
-            // last dot. ExtensionToImageConverter, used from line 238 onward, takes a bare
+            // last dot. ExtensionToImageConverter, used further down, takes a bare
             // extension with no dot.
             Assert.AreEqual("file_xls.xaml", fileConverter.Convert("budget.xls", typeof(string), null, CultureInfo.InvariantCulture));
             // Extensions that are not real file types, such as pctefilingfinal, pdfcopy, new and

@@ -269,11 +269,11 @@ namespace AddIn_Test_Project.Tests.View
             RunOnSta(() =>
             {
                 ComboBoxControl control = new ComboBoxControl();
-                var canvas = new System.Windows.Controls.StackPanel();
-                canvas.Children.Add(control);
+                var panel = new System.Windows.Controls.StackPanel();
+                panel.Children.Add(control);
                 // Without a PresentationSource the visual parent may not be set, so the logical
                 // Parent is used as a fallback.
-                Assert.AreSame(canvas, System.Windows.Media.VisualTreeHelper.GetParent(control) ?? control.Parent);
+                Assert.AreSame(panel, System.Windows.Media.VisualTreeHelper.GetParent(control) ?? control.Parent);
             });
         }
 

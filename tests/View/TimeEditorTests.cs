@@ -469,8 +469,8 @@ namespace AddIn_Test_Project.Tests.View
                 InvokePrivate(durationEditor, "cmbTimeEditor_SelectionChanged", Combo(durationEditor), CreateSelectionChangedArgs(new[] { timeItem }, new[] { separatorItem }));
                 Assert.AreEqual(45.0, durationEditor.TotalMinutes);
 
-                var separatorOnly = CreateComboItem("00" + TimeSeparator + "45", 0);
-                InvokePrivate(durationEditor, "cmbTimeEditor_SelectionChanged", Combo(durationEditor), CreateSelectionChangedArgs(new[] { separatorOnly }, new[] { separatorItem }));
+                var earlierTimeItem = CreateComboItem("00" + TimeSeparator + "45", 0);
+                InvokePrivate(durationEditor, "cmbTimeEditor_SelectionChanged", Combo(durationEditor), CreateSelectionChangedArgs(new[] { earlierTimeItem }, new[] { separatorItem }));
                 Assert.AreEqual(60.0, durationEditor.TotalMinutes);
             });
         }

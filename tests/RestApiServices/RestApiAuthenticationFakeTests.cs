@@ -304,10 +304,7 @@ namespace AddIn_Test_Project.Tests.RestApiServices
                 new FakeRestUriEnvironment(),
                 new FakeLocalizationService());
 
-            // LogOff returns a non-generic Task. The cast only compiles so that it fits the
-            // helper's signature; if the cast or the call fails, that counts as the expected
-            // failure.
-            ExpectAnyFailure<object>(() => (Task<object>)service.LogOff(CancellationToken.None));
+            ExpectAnyFailure<object>(() => service.LogOff(CancellationToken.None));
             ExpectAnyFailure<IEnumerable<LanguageInfo>>(() => service.GetLanguages(CancellationToken.None));
             // Without a user, the authorisation check returns false instead of throwing.
             Assert.IsFalse(service.IsAutorizedToCreateDocuments(CancellationToken.None).GetAwaiter().GetResult());

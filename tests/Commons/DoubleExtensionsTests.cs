@@ -152,9 +152,9 @@ namespace AddIn_Test_Project.Tests.Commons
             // fails the check. Only identical values come out as equal.
             double largeValue = 1e20;
             double sameValue = 1e20;
-            double bitsAway = largeValue;
+            double copy = largeValue;
 
-            Assert.IsTrue(largeValue.IsEqualTo(bitsAway));
+            Assert.IsTrue(largeValue.IsEqualTo(copy));
             Assert.IsTrue(largeValue.IsEqualTo(sameValue));
 
             // 1e20 has a unit in the last place of about 16384. Even this single step lies far

@@ -110,7 +110,7 @@ namespace TelroVo.Kleos.Outlook.View.Helpers
         {
             if (key >= Key.NumPad0 && key <= Key.NumPad9)
             {
-                return ((int)(key - Key.NumPad0)).ToString(CultureInfo.InvariantCulture);
+                return (key - Key.NumPad0).ToString(CultureInfo.InvariantCulture);
             }
             switch (key)
             {

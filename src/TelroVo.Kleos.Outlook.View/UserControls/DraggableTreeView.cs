@@ -135,8 +135,7 @@ namespace TelroVo.Kleos.Outlook.View.UserControls
 
         private TreeViewItem GetNearestContainer(UIElement element)
         {
-            var container = element as TreeViewItem;
-            return container ?? FindVisualParent<TreeViewItem>(element);
+            return element as TreeViewItem ?? FindVisualParent<TreeViewItem>(element);
         }
 
         private static T FindVisualParent<T>(DependencyObject child) where T : DependencyObject
